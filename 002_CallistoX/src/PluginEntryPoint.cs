@@ -1172,6 +1172,26 @@ namespace CallistoX {
         }
 
         /// <summary>
+        /// Called when a user shares a file.
+        /// </summary>
+        /// <param name="userobj">The IUser object of the user sharing the file.</param>
+        /// <param name="filename">The name of the shared file.</param>
+        /// <param name="type">The type of the shared file.</param>
+        public void OnFileReceived(IUser userobj, string filename, MimeMessage type) {
+            // only process it if enabled
+            if (Settings.FiltersOn)
+                FileFilters.FilterAfter(userobj, filename);
+        }
+
+        /// <summary>
+        /// Called when a user's captcha state changes.
+        /// </summary>
+        /// <param name="userobj">The IUser object of the user.</param>
+        /// <param name="state">The new captcha state.</param>
+        public void OnCaptcha(IUser userobj, CaptchaState state) {
+        }
+
+        /// <summary>
         /// Called when a plugin causes an exception in the CallistoX client.
         /// </summary>
         /// <param name="plugin_name">The plugin name that caused the error.</param>
