@@ -104,18 +104,22 @@ namespace ICallisto
     public enum ProtoMessage : byte
     {
         Avatar = 9, RECEIVE_AVATAR = 9,
-        PublicMessageIn = 10, RECEIVE_PUBLIC = 10,
-        EmoteMessageIn = 11, RECEIVE_EMOTE = 11,
+        Public = 10, PublicMessageIn = 10, RECEIVE_PUBLIC = 10,
+        Emote = 11, EmoteMessageIn = 11, RECEIVE_EMOTE = 11,
         PersonalMessage = 13, RECEIVE_PERSONALMSG = 13,
         Join = 20, RECEIVE_JOIN = 20,
         Part = 22, RECEIVE_PART = 22,
-        RECEIVE_PM = 25,
+        Private = 25, RECEIVE_PM = 25,
+        IsIgnoringYou = 26,
         Userlist = 30, RECEIVE_LIST = 30,
+        NoSuch = 44,
         UpdateUser = 46, RECEIVE_UPDATE = 46,
         CLIENT_ENDOFBROWSE = 53,
+        BrowseError = 54,
         CLIENT_BROWSEITEM = 55,
         CLIENT_BROWSE = 56,
         CommandOut = 74,
+        ClientCompressed = 102,
         SEND_URL = 107,
 
         // The room link.
@@ -136,6 +140,8 @@ namespace ICallisto
         SendMuzzleUpdate = 125, RECEIVE_MUZZLE = 125,
         LINK_DISCONNECT = 126,
         RECEIVE_COUNT = 127,
+        CustomData = 200,
+        CustomFont = 204,
         LinkRelay = 250, LINK_RELAYTOUSER = 250
     }
 }

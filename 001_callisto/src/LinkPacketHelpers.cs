@@ -176,7 +176,7 @@ namespace callisto
         /// Every argument but the last uses the default WriteString, and the last uses the false
         /// form. An empty array sends only the target and the command.
         /// </summary>
-        public static byte[] ServerCommand(string target_name, string command_ident, string[] args)
+        public static byte[] ServerCommand(string target_name, string command_ident, params string[] args)
         {
             AresPacketWriter writer = new AresPacketWriter();
             writer.WriteString(target_name);

@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Text;
 
 using callisto.Operators;
-using callisto.Exceptions;
 using Jurassic.Library;
 
 using ICallisto;

@@ -8,6 +8,7 @@ using Jurassic.Library;
 using System.Windows.Forms;
 using System.Threading;
 using System.Reflection;
+using PropertyAttributes = Jurassic.Library.PropertyAttributes;
 
 namespace callisto.Scripting
 {

@@ -56,7 +56,7 @@ namespace callisto.Scripting.Statics
 
             return null;
         }
-        [JSFunction(Name = "decode", Flags = JSFunctionFlags.HasEngine)]
+        [JSFunction(Name = "decode", Flags = JSFunctionFlags.HasEngineParameter)]
         public static HashlinkResult Decode(ScriptEngine eng, object a)
         {
             // Script strings can arrive as ConcatenatedString, so both forms are accepted. Any

@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using callisto;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Callisto.Tests
+{
+    /// <summary>
+    /// The server as the main window runs it, in a fresh folder on a free port.
+    /// </summary>
+    class TestServer : IDisposable
+    {
+        public Form1 Window;
+        public int Port;
+        public string Folder;
+
+        public TestServer()
+        {
+            this.Folder = Path.Combine(Path.GetTempPath(), "callisto-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(this.Folder);
+            Settings.Path = this.Folder;
+
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            this.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            Settings.ServerPort = this.Port;
+            Settings.Save();
+            this.Window = new Form1();
+            this.Window.StartServer();
+        }
+
+        /// <summary>
+        /// Waits up to five seconds for the condition.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                if (condition())
+                    return true;
+
+                Thread.Sleep(50);
+            }
+
+            return condition();
+        }
+
+        public void Dispose()
+        {
+            this.Window.StopServer();
+            Thread.Sleep(200);
+        }
+    }
+}
