@@ -130,8 +130,14 @@ namespace callisto
                 usr.cloaked = false;
         }
 
+        /// <summary>
+        /// Once a second, every client that asked for fast pings gets one.
+        /// </summary>
         public static void UpdateFastPingers(uint time)
         {
+            foreach (UserObject usr in Pool)
+                if (usr.Connected && usr.logged_in && usr.fast_ping)
+                    usr.SendPacket(ChatPacketHelpers.FastPing());
         }
 
         public static void SendUserlistToLink(LinkClient link)
