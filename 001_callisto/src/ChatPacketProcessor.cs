@@ -11,6 +11,13 @@ namespace callisto
     {
         public static void Eval(UserObject userobj, ProtoMessage msg, AresPacketReader packet, uint time)
         {
+            // Another room asking to link: the link takes this socket over.
+            if (msg == ProtoMessage.LinkRequest && !userobj.logged_in)
+            {
+                CallistoServer.Linker.Accept(userobj, packet, time);
+                return;
+            }
+
             // Login is required first and allowed only once; breaking either rule disconnects.
             if (userobj.logged_in == (msg == ProtoMessage.Login))
                 throw new Exception();

@@ -53,7 +53,7 @@ namespace callisto
         static void ProcessCustomDataSetTags(AresPacketReader packet)
         {
             string name = packet.ReadString();
-            UserObject target = UserPool.FindUserByName(name);
+            LinkedUserObject target = CallistoServer.Linker.linked_users.Find(l => l.name == name);
             if (target != null)
             {
                 target.custom_tags.Clear();

@@ -140,20 +140,62 @@ namespace callisto
                     usr.SendPacket(ChatPacketHelpers.FastPing());
         }
 
+        /// <summary>
+        /// Every logged-in Ares and web user in vroom 0, in the layout with version, guid and
+        /// muzzle flag that the other room reads.
+        /// </summary>
         public static void SendUserlistToLink(LinkClient link)
         {
+            foreach (UserObject usr in Pool)
+                if (usr.Connected && usr.logged_in && usr.vroom == 0)
+                    link.SendPacket(ChatPacketHelpers.Join(usr, true));
+
+            foreach (WebUser usr in WebPool.Pool)
+                if (usr.InUse && usr.LoggedIn && usr.Vroom == 0)
+                    link.SendPacket(WebPackets.AresUserListItem(usr, true));
         }
 
+        /// <summary>
+        /// Avatars, each followed by its user's personal message, as a join to the link sends
+        /// them.
+        /// </summary>
         public static void SendAvatarsToLink(LinkClient link)
         {
+            foreach (UserObject usr in Pool)
+                if (usr.Connected && usr.logged_in && usr.vroom == 0)
+                {
+                    link.SendPacket(ChatPacketHelpers.Avatar(usr));
+                    link.SendPacket(ChatPacketHelpers.PersonalMessage(usr));
+                }
+
+            foreach (WebUser usr in WebPool.Pool)
+                if (usr.InUse && usr.LoggedIn && usr.Vroom == 0)
+                {
+                    link.SendPacket(WebPackets.AresAvatar(usr));
+                    link.SendPacket(WebPackets.AresPersonalMessage(usr));
+                }
         }
 
         public static void SendCustomTagsToLink(LinkClient link)
         {
+            foreach (UserObject usr in Pool)
+                if (usr.Connected && usr.logged_in && usr.vroom == 0 && usr.custom_tags.Count > 0)
+                    link.SendPacket(LinkPacketHelpers.SetCustomTags(usr));
+
+            foreach (WebUser usr in WebPool.Pool)
+                if (usr.InUse && usr.LoggedIn && usr.Vroom == 0 && usr.CustomClientTags.Length > 0)
+                    link.SendPacket(LinkPacketHelpers.SetCustomTags(usr));
         }
 
         public static void SendCustomNamesToLink(LinkClient link)
         {
+            foreach (UserObject usr in Pool)
+                if (usr.Connected && usr.logged_in && usr.vroom == 0 && usr.custom_name.Length > 0)
+                    link.SendPacket(LinkPacketHelpers.SendCustomNameText(usr));
+
+            foreach (WebUser usr in WebPool.Pool)
+                if (usr.InUse && usr.LoggedIn && usr.Vroom == 0 && usr.CustomName.Length > 0)
+                    link.SendPacket(LinkPacketHelpers.SendCustomNameText(usr));
         }
     }
 }

@@ -68,9 +68,9 @@ namespace Callisto.Tests
         public void OnFileReceived(IUser userobj, string filename, MimeMessage type) { }
         public void OnCaptcha(IUser userobj, CaptchaState state) { }
         public void OnError(string plugin_name, Exception e) { }
-        public void OnLinkJoin(ILink room) { }
-        public void OnLinkPart(ILink room) { }
-        public void OnLinkError(ILink room, LinkError code) { }
-        public void OnLinkCommand(IUser userobj, string command, IUser target, string args) { }
+        public void OnLinkJoin(ILink room) { this.Note("LinkJoin:" + room.Name); }
+        public void OnLinkPart(ILink room) { this.Note("LinkPart:" + room.Name); }
+        public void OnLinkError(ILink room, LinkError code) { this.Note("LinkError:" + (int)code); }
+        public void OnLinkCommand(IUser userobj, string command, IUser target, string args) { this.Note("LinkCommand:" + userobj.Name + ":" + command + ":" + target.Name); }
     }
 }
