@@ -152,7 +152,8 @@ namespace callisto
                 this.BeginInvoke((MethodInvoker)delegate
                 {
                     this.udp.Text = "info sent " + UdpStats.SendInfoHits + ", info acks " + UdpStats.AckInfoHits
-                        + ", ips sent " + UdpStats.SendIpsHitgs + ", ips acks " + UdpStats.IpsAckHits;
+                        + ", ips sent " + UdpStats.SendIpsHitgs + ", ips acks " + UdpStats.IpsAckHits
+                        + ", nodes " + UdpListener.Nodes.Length + (UdpListener.Reachable ? ", reachable" : "");
                 });
         }
 

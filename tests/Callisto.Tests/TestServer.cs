@@ -19,7 +19,10 @@ namespace Callisto.Tests
         public int Port;
         public string Folder;
 
-        public TestServer()
+        /// <summary>
+        /// The optional action gets the folder to lay files in before the server starts.
+        /// </summary>
+        public TestServer(Action<string> prepare = null)
         {
             this.Folder = Path.Combine(Path.GetTempPath(), "callisto-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(this.Folder);
@@ -32,6 +35,8 @@ namespace Callisto.Tests
 
             Settings.ServerPort = this.Port;
             Settings.Save();
+            if (prepare != null)
+                prepare(this.Folder);
             this.Window = new Form1();
             this.Window.StartServer();
         }
