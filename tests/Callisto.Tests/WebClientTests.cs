@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using callisto;
+using Xunit;
+
+namespace Callisto.Tests
+{
+    public class WebClientTests
+    {
+        static string NewGuid()
+        {
+            return Guid.NewGuid().ToString("N");
+        }
+
+        [Fact]
+        public void WebClientsOfBothHandshakesLogInAndChat()
+        {
+            using (TestServer server = new TestServer())
+            using (WebClient alice = new WebClient(server.Port, "127.0.0.21", false))
+            {
+                alice.Login(NewGuid(), "alice");
+                Assert.Equal("ACK:5:alice", alice.WaitFor("ACK:"));
+                Assert.Equal("TOPIC_FIRST:" + Settings.ServerTopic.Length + ":" + Settings.ServerTopic, alice.Next());
+                Assert.Equal("USERLIST:5,1:alice0", alice.Next());
+                Assert.Equal("USERLIST_END:", alice.Next());
+
+                using (WebClient bob = new WebClient(server.Port, "127.0.0.22", true))
+                {
+                    bob.Login(NewGuid(), "bob");
+                    Assert.Equal("USERLIST:5,1:alice0", bob.WaitFor("USERLIST:"));
+                    Assert.Equal("USERLIST:3,1:bob0", bob.Next());
+                    Assert.Equal("USERLIST_END:", bob.Next());
+                    Assert.Equal("JOIN:3,1:bob0", alice.WaitFor("JOIN:"));
+
+                    alice.Send("PUBLIC:hello bob");
+                    Assert.Equal("PUBLIC:5,9:alicehello bob", bob.WaitFor("PUBLIC:"));
+                    bob.Send("EMOTE:waves");
+                    Assert.Equal("EMOTE:3,5:bobwaves", alice.WaitFor("EMOTE:"));
+                    alice.Send("COMMAND:version");
+                    Assert.EndsWith("Chat Server", alice.WaitFor("NOSUCH:"));
+
+                    // PING keeps the client in; a message that is not one of these drops it.
+                    bob.Send("PING:");
+                    bob.Send("PUBLIC:still here");
+                    Assert.Equal("PUBLIC:3,10:bobstill here", alice.WaitFor("PUBLIC:3"));
+                    bob.Send("SHOUT:hi");
+                    Assert.True(bob.IsDropped());
+                }
+
+                Assert.Equal("PART:3:bob", alice.WaitFor("PART:"));
+            }
+        }
+
+        [Fact]
+        public void UntrustedWebClientTalksOnlyAfterAnsweringTheCaptcha()
+        {
+            Settings.ban_spambots = true;
+
+            try
+            {
+                using (TestServer server = new TestServer())
+                using (WebClient alice = new WebClient(server.Port, "127.0.0.31", false))
+                {
+                    alice.Login(NewGuid(), "alice");
+                    alice.Send("PUBLIC:" + Answer(alice, 0));
+
+                    using (WebClient bob = new WebClient(server.Port, "127.0.0.32", false))
+                    {
+                        bob.Login(NewGuid(), "bob");
+                        Answer(bob, 0);
+                        alice.Send("PUBLIC:hello");
+                        Assert.Equal("PUBLIC:5,5:alicehello", bob.WaitFor("PUBLIC:"));
+
+                        // Each of the first two wrong answers is echoed to bob alone with a new
+                        // question, and the third drops him.
+                        bob.Send("PUBLIC:spam");
+                        Assert.Equal("PUBLIC:3,4:bobspam", bob.WaitFor("PUBLIC:"));
+                        bob.Send("PUBLIC:" + Answer(bob, 1));
+                        bob.Send("PUBLIC:" + Answer(bob, 1));
+                        Assert.True(bob.IsDropped());
+                    }
+
+                    // Alice hears only herself: her answer's echo, hello and bye.
+                    alice.Send("PUBLIC:bye");
+                    List<string> heard = new List<string>();
+                    do heard.Add(alice.WaitFor("PUBLIC:"));
+                    while (!heard[heard.Count - 1].EndsWith("bye"));
+                    Assert.Equal(new[] { "PUBLIC:5,5:alicehello", "PUBLIC:5,3:alicebye" }, heard.GetRange(1, heard.Count - 1));
+                }
+            }
+            finally
+            {
+                Settings.ban_spambots = false;
+            }
+        }
+
+        /// <summary>
+        /// The sum the next captcha asks for, plus an offset to answer it wrongly.
+        /// </summary>
+        static int Answer(WebClient client, int offset)
+        {
+            Match m;
+
+            while (!(m = Regex.Match(client.WaitFor("NOSUCH:"), @"(\d+) \+ (\d+)")).Success)
+                ;
+
+            return int.Parse(m.Groups[1].Value) + int.Parse(m.Groups[2].Value) + offset;
+        }
+
+        [Fact]
+        public void WebLoginFromAListedProxyIsRefused()
+        {
+            using (TestServer server = new TestServer())
+            {
+                File.WriteAllText(server.Folder + "proxies.txt", "127.0.0.41\n");
+                Proxies.Update();
+
+                using (WebClient proxy = new WebClient(server.Port, "127.0.0.41", false))
+                {
+                    proxy.Login(NewGuid(), "proxied");
+                    Assert.True(proxy.IsDropped());
+                }
+
+                using (WebClient direct = new WebClient(server.Port, "127.0.0.42", false))
+                {
+                    direct.Login(NewGuid(), "direct");
+                    Assert.Equal("ACK:6:direct", direct.WaitFor("ACK:"));
+                }
+            }
+        }
+
+        [Fact]
+        public void RoomListStandInIsToldOfTheRoom()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "callisto-stubs-" + NewGuid()) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            string stubs = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(stubs, "stubs")))
+                stubs = Path.GetDirectoryName(stubs.TrimEnd(Path.DirectorySeparatorChar));
+
+            using (Process stand_in = Process.Start(new ProcessStartInfo("python3", Path.Combine(stubs, "stubs", "server.py") + " " + port) { WorkingDirectory = folder, UseShellExecute = false }))
+            {
+                try
+                {
+                    Assert.True(TestServer.WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch { return false; } }));
+
+                    // What http_proxy in the program's environment gives it.
+                    WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+                    Settings.ServerName = "web room";
+                    Settings.ServerTopic = "all about webs";
+                    Settings.ServerPort = 54321;
+
+                    // The server's web part posts the room 200 seconds after it starts.
+                    uint start = Helpers.UnixTime;
+                    new WebServer(start).DoTasks(start + 201);
+
+                    Assert.True(TestServer.WaitFor(() => File.Exists(folder + "rooms.txt") && File.ReadAllText(folder + "rooms.txt").Contains("\t54321\tweb room\tall about webs\n")));
+                }
+                finally
+                {
+                    stand_in.Kill();
+                    Settings.ServerName = "my chatroom";
+                    Settings.ServerTopic = "welcome to my chatroom";
+                }
+            }
+        }
+    }
+}
