@@ -111,6 +111,10 @@ namespace callisto
             userobj.QueuePacket(WebPackets.UserlistEndTo(userobj));
         }
 
+        /// <summary>
+        /// A FONT line gives a user's name and text colours, and no user holds any (a font here
+        /// is a name and a size), so there is nothing to send.
+        /// </summary>
         public static void SendFontsToUser(WebUser userobj) { }
     }
 }

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using callisto;
+using ICallisto;
 using Xunit;
 
 namespace Callisto.Tests
@@ -53,6 +54,42 @@ namespace Callisto.Tests
                 }
 
                 Assert.Equal("PART:3:bob", alice.WaitFor("PART:"));
+            }
+        }
+
+        [Fact]
+        public void AresAndWebClientsSeeEachOthersJoinsTextAndParts()
+        {
+            using (TestServer server = new TestServer())
+            using (AresTestClient ann = new AresTestClient(server.Port))
+            {
+                Assert.True(ann.Login("ann"));
+
+                using (WebClient web = new WebClient(server.Port, "127.0.0.71", false))
+                {
+                    web.Login(NewGuid(), "webby");
+                    Assert.NotNull(ann.WaitFor(ProtoMessage.Join, "webby"));
+                    Assert.StartsWith("USERLIST:3,1:ann", web.WaitFor("USERLIST:"));
+
+                    using (AresTestClient cat = new AresTestClient(server.Port))
+                    {
+                        Assert.True(cat.Login("cat"));
+                        Assert.StartsWith("JOIN:3,1:cat", web.WaitFor("JOIN:"));
+                    }
+
+                    Assert.Equal("PART:3:cat", web.WaitFor("PART:"));
+
+                    ann.Send(ProtoMessage.Public, "hi web");
+                    Assert.Equal("PUBLIC:3,6:annhi web", web.WaitFor("PUBLIC:"));
+                    ann.Send(ProtoMessage.Emote, "nods");
+                    Assert.Equal("EMOTE:3,4:annnods", web.WaitFor("EMOTE:"));
+                    web.Send("PUBLIC:hi ann");
+                    Assert.NotNull(ann.WaitFor(ProtoMessage.Public, "webby|hi ann"));
+                    web.Send("EMOTE:smiles");
+                    Assert.NotNull(ann.WaitFor(ProtoMessage.Emote, "webby|smiles"));
+                }
+
+                Assert.NotNull(ann.WaitFor(ProtoMessage.Part, "webby"));
             }
         }
 
