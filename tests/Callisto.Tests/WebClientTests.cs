@@ -185,7 +185,7 @@ namespace Callisto.Tests
             while (!Directory.Exists(Path.Combine(stubs, "stubs")))
                 stubs = Path.GetDirectoryName(stubs.TrimEnd(Path.DirectorySeparatorChar));
 
-            using (Process stand_in = Process.Start(new ProcessStartInfo("python3", Path.Combine(stubs, "stubs", "server.py") + " " + port) { WorkingDirectory = folder, UseShellExecute = false }))
+            using (Process stand_in = Process.Start(new ProcessStartInfo("python3", Path.Combine(stubs, "stubs", "stubs.py") + " " + port) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 try
                 {
