@@ -79,7 +79,15 @@ namespace callisto
 
             this.start.Click += delegate { this.StartServer(); };
             this.stop.Click += delegate { this.StopServer(); };
-            this.FormClosing += delegate { this.StopServer(); };
+            this.FormClosing += delegate
+            {
+                this.StopServer();
+
+                // Killed plugins save their state and end their own threads, which would
+                // otherwise keep the process running after the window has gone.
+                foreach (CallistoPlugin p in ServerEvents.Plugins.GetPlugins)
+                    ServerEvents.Plugins.KillPlugin(new PluginListboxItem(string.Empty, string.Empty, string.Empty, string.Empty, p.Name, false));
+            };
 
             this.plugins.OnPluginLoaded += this.PluginLoaded;
             this.plugins.OnPluginUnloaded += this.PluginUnloaded;
@@ -139,6 +147,7 @@ namespace callisto
 
             this.server.Stop();
             Settings.ServerRunning = false;
+            ServerEvents.Plugins.OnServerStopped();
             this.start.Enabled = true;
             this.stop.Enabled = false;
         }

@@ -208,7 +208,8 @@ namespace callisto
     /// </summary>
     internal class CallistoServer
     {
-        public static LinkClient Linker;
+        // Made before the first start, so plugins loaded before it see an idle link.
+        public static LinkClient Linker = new LinkClient();
 
         public delegate void UdpReportDelegate();
         public event UdpReportDelegate OnUdpReport;
@@ -300,6 +301,7 @@ namespace callisto
             uint captchadump = Helpers.UnixTime;
             callisto.Scripting.TimerList.NextIdent = 0;
             callisto.Scripting.ScriptManager.Autorun();
+            ServerEvents.Plugins.OnServerStarted();
 
             while (true)
             {

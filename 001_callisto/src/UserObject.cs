@@ -47,7 +47,7 @@ namespace callisto
         public byte[] avatar = new byte[0], org_avatar = new byte[0];
         public bool browsable, muzzled, cloaked, fast_ping;
         public IAresFont font;
-        CallistoCustomDataManager custom_data_manager = new CallistoCustomDataManager();
+        internal CallistoCustomDataManager custom_data_manager = new CallistoCustomDataManager();
 
         /// <summary>
         /// An unused slot.
@@ -521,6 +521,11 @@ namespace callisto
                 for (int i = this.id + 1; i < UserPool.Pool.Length; i++)
                     if (UserPool.Pool[i].Connected && UserPool.Pool[i].logged_in)
                         return UserPool.Pool[i];
+
+                // After the last Ares user the walk goes on into the web users.
+                foreach (WebUser u in WebPool.Pool)
+                    if (u.InUse && u.LoggedIn)
+                        return u;
 
                 return null;
             }

@@ -977,7 +977,7 @@ namespace callisto
             this.QueuePacket(WebPackets.UrlTo(this, url, tag));
         }
 
-        CallistoCustomDataManager custom_data_manager = new CallistoCustomDataManager();
+        internal CallistoCustomDataManager custom_data_manager = new CallistoCustomDataManager();
         public Dictionary<string, object> CustomData
         {
             get { return this.custom_data_manager.GetData; }

@@ -41,10 +41,14 @@ namespace Callisto.Tests
         ushort enc_word;
 
         /// <summary>
-        /// Connects within 5 s: a just-started server opens its port on its own thread.
+        /// Connects within 5 s: a just-started server opens its port on its own thread. from is
+        /// another loopback address to come from, for a user with an address of its own.
         /// </summary>
-        public AresTestClient(int port)
+        public AresTestClient(int port, string from = null)
         {
+            if (from != null)
+                this.Tcp.Client.Bind(new IPEndPoint(IPAddress.Parse(from), 0));
+
             for (int i = 0; !this.Tcp.Connected; i++)
                 try { this.Tcp.Connect(IPAddress.Loopback, port); }
                 catch (SocketException) when (i < 100) { System.Threading.Thread.Sleep(50); }

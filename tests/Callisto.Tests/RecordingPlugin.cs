@@ -45,8 +45,8 @@ namespace Callisto.Tests
         public bool OnPersonalReceived(IUser userobj, string msg) { return true; }
         public void OnPluginLoaded() { }
         public void OnPluginKilled() { }
-        public void OnServerStarted() { }
-        public void OnServerStopped() { }
+        public void OnServerStarted() { this.Note("ServerStarted"); }
+        public void OnServerStopped() { this.Note("ServerStopped"); }
         public void OnTimer() { }
         public bool OnJoinCheck(IUser userobj) { return true; }
         public void OnJoin(IUser userobj) { }

@@ -42,6 +42,20 @@ namespace Callisto.Tests
         }
 
         /// <summary>
+        /// Copies the built CallistoX (Plugins/CallistoX beside callisto.exe) into the folder's
+        /// Plugins, without the data a run there may have left.
+        /// </summary>
+        public static void LayOutCallistoX(string folder)
+        {
+            string from = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "001_callisto", "bin", "Debug", "net48", "Plugins", "CallistoX");
+            string to = Path.Combine(folder, "Plugins", "CallistoX");
+            Directory.CreateDirectory(to);
+
+            foreach (string file in new[] { "CallistoX.dll", "callisto.xml" })
+                File.Copy(Path.Combine(from, file), Path.Combine(to, file));
+        }
+
+        /// <summary>
         /// Waits up to five seconds for the condition.
         /// </summary>
         public static bool WaitFor(Func<bool> condition)
