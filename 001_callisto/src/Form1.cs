@@ -93,6 +93,7 @@ namespace callisto
             this.plugins.OnPluginUnloaded += this.PluginUnloaded;
             this.plugins.OnStallRequired += delegate { Cursor.Current = Cursors.WaitCursor; };
             this.plugins.SetValues();
+            UdpListener.LoadNodes();
             this.plugins.SetAutoLoads();
             this.scripting.SetValues();
         }

@@ -53,6 +53,21 @@ namespace callisto
             this.sock.Blocking = false;
             Reachable = false;
             UdpStats.Reset();
+            LoadNodes();
+
+            foreach (IPEndPoint ep in Nodes)
+                this.AddNode(ep, 0);
+
+            this.Publish();
+        }
+
+        /// <summary>
+        /// Reads nodes.txt into Nodes. The window does it before autoloading plugins too, as they
+        /// read Nodes when they load (CallistoX seeds its room search from them).
+        /// </summary>
+        public static void LoadNodes()
+        {
+            List<IPEndPoint> list = new List<IPEndPoint>();
 
             if (File.Exists(FileName))
                 foreach (string line in File.ReadAllLines(FileName))
@@ -62,10 +77,10 @@ namespace callisto
                     ushort port;
 
                     if (parts.Length == 2 && IPAddress.TryParse(parts[0], out ip) && ushort.TryParse(parts[1], out port))
-                        this.AddNode(new IPEndPoint(ip, port), 0);
+                        list.Add(new IPEndPoint(ip, port));
                 }
 
-            this.Publish();
+            Nodes = list.ToArray();
         }
 
         /// <summary>

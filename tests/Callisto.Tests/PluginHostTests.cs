@@ -21,14 +21,14 @@ namespace Callisto.Tests
             File.WriteAllText(folder + "plugins.xml", "<plugins><item><name>" + Convert.ToBase64String(Encoding.UTF8.GetBytes(name)) + "</name></item></plugins>");
         }
 
-        static void WithCallistoX(string folder)
+        internal static void WithCallistoX(string folder)
         {
             TestServer.LayOutCallistoX(folder);
             Autoload(folder, "CallistoX");
             File.WriteAllText(folder + "passwords.txt", "3 secret\n");
         }
 
-        static AresTestClient Admin(TestServer server)
+        internal static AresTestClient Admin(TestServer server)
         {
             AresTestClient ann = new AresTestClient(server.Port, "127.0.0.2");
             Assert.True(ann.Login("ann"));
