@@ -79,12 +79,21 @@ namespace callisto
 
             this.start.Click += delegate { this.StartServer(); };
             this.stop.Click += delegate { this.StopServer(); };
-            this.FormClosing += delegate { this.StopServer(); };
+            this.FormClosing += delegate
+            {
+                this.StopServer();
+
+                // Killed plugins save their state and end their own threads, which would
+                // otherwise keep the process running after the window has gone.
+                foreach (CallistoPlugin p in ServerEvents.Plugins.GetPlugins)
+                    ServerEvents.Plugins.KillPlugin(new PluginListboxItem(string.Empty, string.Empty, string.Empty, string.Empty, p.Name, false));
+            };
 
             this.plugins.OnPluginLoaded += this.PluginLoaded;
             this.plugins.OnPluginUnloaded += this.PluginUnloaded;
             this.plugins.OnStallRequired += delegate { Cursor.Current = Cursors.WaitCursor; };
             this.plugins.SetValues();
+            UdpListener.LoadNodes();
             this.plugins.SetAutoLoads();
             this.scripting.SetValues();
         }
@@ -139,6 +148,7 @@ namespace callisto
 
             this.server.Stop();
             Settings.ServerRunning = false;
+            ServerEvents.Plugins.OnServerStopped();
             this.start.Enabled = true;
             this.stop.Enabled = false;
         }
@@ -152,7 +162,8 @@ namespace callisto
                 this.BeginInvoke((MethodInvoker)delegate
                 {
                     this.udp.Text = "info sent " + UdpStats.SendInfoHits + ", info acks " + UdpStats.AckInfoHits
-                        + ", ips sent " + UdpStats.SendIpsHitgs + ", ips acks " + UdpStats.IpsAckHits;
+                        + ", ips sent " + UdpStats.SendIpsHitgs + ", ips acks " + UdpStats.IpsAckHits
+                        + ", nodes " + UdpListener.Nodes.Length + (UdpListener.Reachable ? ", reachable" : "");
                 });
         }
 

@@ -19,7 +19,10 @@ namespace Callisto.Tests
         public int Port;
         public string Folder;
 
-        public TestServer()
+        /// <summary>
+        /// The optional action gets the folder to lay files in before the server starts.
+        /// </summary>
+        public TestServer(Action<string> prepare = null)
         {
             this.Folder = Path.Combine(Path.GetTempPath(), "callisto-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(this.Folder);
@@ -32,8 +35,24 @@ namespace Callisto.Tests
 
             Settings.ServerPort = this.Port;
             Settings.Save();
+            if (prepare != null)
+                prepare(this.Folder);
             this.Window = new Form1();
             this.Window.StartServer();
+        }
+
+        /// <summary>
+        /// Copies the built CallistoX (Plugins/CallistoX beside callisto.exe) into the folder's
+        /// Plugins, without the data a run there may have left.
+        /// </summary>
+        public static void LayOutCallistoX(string folder)
+        {
+            string from = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "001_callisto", "bin", "Debug", "net48", "Plugins", "CallistoX");
+            string to = Path.Combine(folder, "Plugins", "CallistoX");
+            Directory.CreateDirectory(to);
+
+            foreach (string file in new[] { "CallistoX.dll", "callisto.xml" })
+                File.Copy(Path.Combine(from, file), Path.Combine(to, file));
         }
 
         /// <summary>
