@@ -36,9 +36,11 @@ namespace Callisto.Tests
         AppDomain domain;
         public Room Proxy;
         public int Port;
+        string name;
 
         public OtherRoom(string name)
         {
+            this.name = name;
             this.domain = AppDomain.CreateDomain(name, null, AppDomain.CurrentDomain.SetupInformation);
             this.Proxy = (Room)this.domain.CreateInstanceAndUnwrap(typeof(Room).Assembly.FullName, typeof(Room).FullName);
             this.Port = this.Proxy.Start(name);
@@ -48,7 +50,7 @@ namespace Callisto.Tests
         {
             get
             {
-                return "arlnk://" + new CallistoPluginHashlink().Encode(new ChannelObject() { name = "x", topic = string.Empty,
+                return "arlnk://" + new CallistoPluginHashlink().Encode(new ChannelObject() { name = this.name, topic = string.Empty,
                     external_ip = IPAddress.Loopback, local_ip = IPAddress.Loopback, port = (ushort)this.Port });
             }
         }
@@ -60,8 +62,15 @@ namespace Callisto.Tests
         }
     }
 
-    public class LinkTests
+    public class LinkTests : IDisposable
     {
+        // A loaded CallistoX keeps a thread of its own until it is killed.
+        public void Dispose()
+        {
+            foreach (CallistoPlugin p in ServerEvents.Plugins.GetPlugins)
+                ServerEvents.Plugins.KillPlugin(new PluginListboxItem("", "", "", "", p.Name, false));
+        }
+
         [Fact]
         public void HashlinkRoundTripsWithOrWithoutItsPrefix()
         {
@@ -83,24 +92,23 @@ namespace Callisto.Tests
             Assert.Null(hashlink.Decode(Convert.ToBase64String(new byte[20])));
         }
 
-        // bob is in the other room before the link (its user list) and carl joins after it.
+        // ann, host here, links with CallistoX's #link. bob is in the other room before the link
+        // (its user list) and carl joins after it.
         [Fact]
         public void LinkedRoomsShareUsersTextEmotesAndPrivateMessagesUntilUnlinked()
         {
             using (OtherRoom other = new OtherRoom("beta"))
-            using (TestServer server = new TestServer())
-            using (AresTestClient ann = new AresTestClient(server.Port))
+            using (TestServer server = new TestServer(PluginHostTests.WithCallistoX))
+            using (AresTestClient ann = PluginHostTests.Admin(server))
             using (AresTestClient bob = new AresTestClient(other.Port))
             using (AresTestClient carl = new AresTestClient(other.Port))
             {
-                RecordingPlugin plugin = RecordingPlugin.AddToServer();
-                Assert.True(ann.Login("ann"));
                 Assert.True(bob.Login("bob"));
 
-                new CallistoPluginLinker().Connect(other.Hashlink);
+                ann.Send(ProtoMessage.Public, "#link " + other.Hashlink);
+                Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "Link established with beta"));
                 Assert.NotNull(ann.WaitFor(ProtoMessage.Join, "bob"));
                 Assert.NotNull(bob.WaitFor(ProtoMessage.Join, "ann"));
-                Assert.True(TestServer.WaitFor(() => plugin.Has("LinkJoin:beta")));
                 Assert.True(other.Proxy.Has("LinkJoin:my chatroom"));
 
                 Assert.True(carl.Login("carl"));
@@ -115,10 +123,10 @@ namespace Callisto.Tests
                 bob.Send(ProtoMessage.Private, "ann", "hi ann");
                 Assert.NotNull(ann.WaitFor(ProtoMessage.Private, "bob|hi ann"));
 
-                new CallistoPluginLinker().Disconnect();
+                ann.Send(ProtoMessage.Public, "#unlink");
                 Assert.NotNull(ann.WaitFor(ProtoMessage.Part, "bob"));
                 Assert.NotNull(bob.WaitFor(ProtoMessage.Part, "ann"));
-                Assert.True(plugin.Has("LinkPart:beta"));
+                Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "Link session with beta has ended"));
                 Assert.True(other.Proxy.Has("LinkPart:my chatroom"));
                 Assert.True(TestServer.WaitFor(() => !other.Proxy.IsLinking));
             }
