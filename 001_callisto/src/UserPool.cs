@@ -14,10 +14,13 @@ namespace callisto
 
         public static void CreateUserPool()
         {
-            Pool = new UserObject[500];
+            // Filled before it is published, so no other thread ever sees a null slot.
+            UserObject[] pool = new UserObject[500];
 
-            for (int i = 0; i < Pool.Length; i++)
-                Pool[i] = new UserObject();
+            for (int i = 0; i < pool.Length; i++)
+                pool[i] = new UserObject();
+
+            Pool = pool;
         }
 
         public static void KillUserPool()

@@ -13,10 +13,13 @@ namespace callisto
 
         public static void CreateUserPool()
         {
-            Pool = new WebUser[200];
+            // Filled before it is published, so no other thread ever sees a null slot.
+            WebUser[] pool = new WebUser[200];
 
-            for (int i = 0; i < Pool.Length; i++)
-                Pool[i] = new WebUser();
+            for (int i = 0; i < pool.Length; i++)
+                pool[i] = new WebUser();
+
+            Pool = pool;
         }
 
         public static int NextAvailable
