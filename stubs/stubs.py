@@ -12,6 +12,7 @@ from urllib.parse import urlsplit
 
 import define
 import iptrace
+import livescript
 import roomlist
 import translate
 import urban
@@ -23,6 +24,7 @@ HANDLERS = {
     "www.thefreedictionary.com": define.handle,
     "trace.example": iptrace.handle,
     "roomlist.example": roomlist.handle,
+    "chatrooms.example": livescript.handle,
 }
 
 

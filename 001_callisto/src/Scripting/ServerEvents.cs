@@ -417,15 +417,15 @@ namespace callisto.Scripting
 			{
 				ScriptManager.PrintCounter = 0;
 				callisto.Scripting.Objects.User user = script.GetUser(userobj);
-				// The target may resolve to null and is passed on as-is. Only the sender has to be
-				// known to the script.
+				// The target may resolve to null and is passed on as script null (Jurassic refuses a
+				// .NET null argument). Only the sender has to be known to the script.
 				callisto.Scripting.Objects.User user_target = script.GetUser(target);
 
 				if (user != null)
 					try
 					{
 						script.JS.CallGlobalFunction(
-							"onCommand", user, command_text, user_target, args);
+							"onCommand", user, command_text, (object)user_target ?? Null.Value, args);
 					}
 					catch (JavaScriptException e)
 					{
@@ -878,7 +878,7 @@ namespace callisto.Scripting
 					try
 					{
 						script.JS.CallGlobalFunction("onLinkCommand",
-							user, command, user_target, args);
+							user, command, (object)user_target ?? Null.Value, args);
 					}
 					catch (JavaScriptException e)
 					{
@@ -892,7 +892,7 @@ namespace callisto.Scripting
 		/// script_level 1 to 3 sets the minimum admin level required. Level 4 ignores rank and
 		/// allows only localhost. Any other value, including 0, disables the script commands.
 		/// </summary>
-		private static bool CanScript(IUser userobj)
+		internal static bool CanScript(IUser userobj)
 		{
 			switch (Settings.script_level)
 			{
