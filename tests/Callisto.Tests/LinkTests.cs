@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using callisto;
 using ICallisto;
@@ -22,6 +23,8 @@ namespace Callisto.Tests
                 this.server = new TestServer();
                 Settings.ServerName = name;
                 this.plugin = RecordingPlugin.AddToServer();
+                // Connecting waits until the server's thread listens, its link made before that.
+                new AresTestClient(this.server.Port).Dispose();
                 return this.server.Port;
             }
 
@@ -159,14 +162,17 @@ namespace Callisto.Tests
             }
         }
 
-        // Nothing listening, a room with linking off and an unreadable hashlink.
+        // Nothing listening, a room with linking off and an unreadable hashlink. ann's login shows
+        // the server's loop (and its link) is up.
         [Fact]
         public void FailedLinksReportTheirErrorToPlugins()
         {
             using (OtherRoom other = new OtherRoom("beta"))
             using (TestServer server = new TestServer())
+            using (AresTestClient ann = new AresTestClient(server.Port))
             {
                 RecordingPlugin plugin = RecordingPlugin.AddToServer();
+                Assert.True(ann.Login("ann"));
                 string cant_connect = "LinkError:" + (int)LinkError.CANT_CONNECT;
 
                 new CallistoPluginLinker().Connect(HashlinkTo(FreePort()));
@@ -181,6 +187,41 @@ namespace Callisto.Tests
 
                 new CallistoPluginLinker().Connect("arlnk://nonsense");
                 Assert.True(plugin.Has("LinkError:" + (int)LinkError.BAD_HASH));
+            }
+        }
+
+        // A script links with Linker.connect from its onCommand and hears the link's events.
+        [Fact]
+        public void ScriptLinksWithLinkerConnectAndHearsTheLinkEvents()
+        {
+            using (OtherRoom other = new OtherRoom("beta"))
+            using (TestServer server = new TestServer(f =>
+            {
+                Directory.CreateDirectory(f + "Scripts/l.js");
+                File.WriteAllText(f + "Scripts/l.js/l.js",
+                    "function onCommand(userobj, command, target, args) {\n" +
+                    "  if (command.indexOf('link ') == 0) Linker.connect(command.substr(5));\n" +
+                    "  if (command == 'unlink') Linker.disconnect();\n" +
+                    "}\n" +
+                    "function onLinkConnected(room) { print('linked to ' + room.name + ' ' + Linker.isLinked); }\n" +
+                    "function onLinkDisconnected(room) { print('unlinked from ' + room.name); }\n" +
+                    "function onLinkError(room, error) { print('link error ' + error); }\n");
+                File.WriteAllText(f + "scriptloader", "l.js\n");
+            }))
+            using (AresTestClient ann = new AresTestClient(server.Port))
+            {
+                Assert.True(ann.Login("ann"));
+
+                ann.Send(ProtoMessage.Command, "link " + HashlinkTo(FreePort()));
+                Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "link error CANT_CONNECT"));
+
+                ann.Send(ProtoMessage.Command, "link " + other.Hashlink);
+                Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "linked to beta true"));
+                Assert.True(other.Proxy.Has("LinkJoin:my chatroom"));
+
+                ann.Send(ProtoMessage.Command, "unlink");
+                Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "unlinked from beta"));
+                Assert.True(other.Proxy.Has("LinkPart:my chatroom"));
             }
         }
 
