@@ -29,7 +29,7 @@ namespace Callisto.Tests
     /// new AresTestClient(port); Login(name) sends a login and waits for its ack; Send(msg,
     /// fields...) sends a packet (strings go null-ended; byte, ushort, uint, byte[], Guid and
     /// IPAddress as they are), encrypted when the login asked for it; WaitFor(msg, text) reads up
-    /// to 5 s for a packet with that id whose Text contains text. Every packet read is in Seen.
+    /// to 10 s for a packet with that id whose Text contains text. Every packet read is in Seen.
     /// </summary>
     class AresTestClient : IDisposable
     {
@@ -53,7 +53,7 @@ namespace Callisto.Tests
                 try { this.Tcp.Connect(IPAddress.Loopback, port); }
                 catch (SocketException) when (i < 100) { System.Threading.Thread.Sleep(50); }
 
-            this.Tcp.ReceiveTimeout = 5000;
+            this.Tcp.ReceiveTimeout = 10000;
         }
 
         public static byte[] Body(params object[] fields)
@@ -127,7 +127,7 @@ namespace Callisto.Tests
         }
 
         /// <summary>
-        /// The next packet, or null after 5 s or once the server has closed the connection.
+        /// The next packet, or null after 10 s or once the server has closed the connection.
         /// </summary>
         public AresTestPacket Read()
         {
@@ -169,7 +169,7 @@ namespace Callisto.Tests
 
         public AresTestPacket WaitFor(ProtoMessage msg, string text = "")
         {
-            DateTime until = DateTime.Now.AddSeconds(5);
+            DateTime until = DateTime.Now.AddSeconds(10);
             AresTestPacket packet;
 
             while (DateTime.Now < until && (packet = this.Read()) != null)

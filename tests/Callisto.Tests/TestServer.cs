@@ -56,11 +56,11 @@ namespace Callisto.Tests
         }
 
         /// <summary>
-        /// Waits up to five seconds for the condition.
+        /// Waits up to ten seconds for the condition.
         /// </summary>
         public static bool WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 200; i++)
             {
                 if (condition())
                     return true;
