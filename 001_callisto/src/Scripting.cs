@@ -226,12 +226,14 @@ namespace callisto
             thread.Start();
         }
         /// <summary>
-        /// The flag is set first so the background loop exits on its next pass. Errors from
-        /// listeners that never started are ignored.
+        /// The flag is set first so the background loop exits on its next pass, and the rest is
+        /// torn down only once the thread has ended. Errors from listeners that never started are
+        /// ignored.
         /// </summary>
         public void Stop()
         {
             this.terminate = true;
+            this.thread.Join();
             try
             {
                 this.tserver.Stop();
@@ -269,7 +271,6 @@ namespace callisto
 
             Linker = new LinkClient();
 
-            this.terminate = false;
             this.tserver = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Any, Settings.ServerPort);
             // If the port can't be bound, the thread ends here and the main loop never runs.
             try

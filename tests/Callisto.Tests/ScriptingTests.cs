@@ -250,8 +250,7 @@ namespace Callisto.Tests
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "time.js"));
 
                     ann.Send(ProtoMessage.Command, "downloadscript hello.js");
-                    Assert.True(TestServer.WaitFor(() => ScriptManager.Scripts.Exists(x => x.ScriptName == "hello.js"))
-                        || TestServer.WaitFor(() => ScriptManager.Scripts.Exists(x => x.ScriptName == "hello.js")));
+                    Assert.True(TestServer.WaitFor(() => ScriptManager.Scripts.Exists(x => x.ScriptName == "hello.js")));
                     Assert.True(bob.Login("bob"));
                     Assert.NotNull(bob.WaitFor(ProtoMessage.NoSuch, "Hello and welcome, bob"));
                 }
