@@ -17,20 +17,6 @@ namespace Callisto.Tests
     /// </summary>
     public class CallistoXServiceTests : IDisposable
     {
-        /// <summary>
-        /// Starts stubs/stubs.py on a free port and points the program's web requests at it.
-        /// </summary>
-        static Process StandIn()
-        {
-            string stubs = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(stubs, "stubs")))
-                stubs = Path.GetDirectoryName(stubs.TrimEnd(Path.DirectorySeparatorChar));
-
-            Process stand_in = Process.Start(new ProcessStartInfo("python3", Path.Combine(stubs, "stubs", "stubs.py") + " 0") { UseShellExecute = false, RedirectStandardOutput = true });
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + stand_in.StandardOutput.ReadLine());
-            return stand_in;
-        }
-
         // A string as the channel list writes it: 2-byte length, then UTF-8.
         static byte[] Text(string text)
         {
@@ -48,7 +34,7 @@ namespace Callisto.Tests
         [Fact]
         public void LookupsPrintTheStandInsAnswersOrNotFound()
         {
-            using (Process stand_in = StandIn())
+            using (Process stand_in = TestServer.StandIn())
             using (TestServer server = new TestServer(PluginHostTests.WithCallistoX))
             using (AresTestClient ann = PluginHostTests.Admin(server))
             {
@@ -90,7 +76,7 @@ namespace Callisto.Tests
         [Fact]
         public void TranslatedUsersTextComesOutTranslatedUntilUntranslated()
         {
-            using (Process stand_in = StandIn())
+            using (Process stand_in = TestServer.StandIn())
             using (TestServer server = new TestServer(PluginHostTests.WithCallistoX))
             using (AresTestClient ann = PluginHostTests.Admin(server))
             using (AresTestClient bob = new AresTestClient(server.Port))

@@ -219,13 +219,9 @@ namespace Callisto.Tests
         [Fact]
         public void DefaultScriptsAutorunAndLiveJsListsAndDownloadsScriptsFromItsStandIn()
         {
-            string stubs = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(stubs, "stubs")))
-                stubs = Path.GetDirectoryName(stubs.TrimEnd(Path.DirectorySeparatorChar));
-
             IWebProxy proxy = WebRequest.DefaultWebProxy;
 
-            using (Process stand_in = Process.Start(new ProcessStartInfo("python3", Path.Combine(stubs, "stubs", "stubs.py") + " 0") { UseShellExecute = false, RedirectStandardOutput = true }))
+            using (Process stand_in = TestServer.StandIn())
             using (TestServer server = new TestServer(folder =>
             {
                 ScriptingScreen screen = new ScriptingScreen();
@@ -237,8 +233,6 @@ namespace Callisto.Tests
             {
                 try
                 {
-                    // What http_proxy in the program's environment gives it.
-                    WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + stand_in.StandardOutput.ReadLine());
                     Assert.StartsWith("function onTextReceived", File.ReadAllText(server.Folder + "Scripts/blank.js/blank.js"));
                     LogInAdmin(server, ann);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -53,6 +54,21 @@ namespace Callisto.Tests
 
             foreach (string file in new[] { "CallistoX.dll", "callisto.xml" })
                 File.Copy(Path.Combine(from, file), Path.Combine(to, file));
+        }
+
+        /// <summary>
+        /// Starts stubs/stubs.py on a free port, in the folder given (where the room list writes),
+        /// and points the program's web requests at it, as http_proxy does in its environment.
+        /// </summary>
+        public static Process StandIn(string folder = null)
+        {
+            string stubs = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(stubs, "stubs")))
+                stubs = Path.GetDirectoryName(stubs.TrimEnd(Path.DirectorySeparatorChar));
+
+            Process stand_in = Process.Start(new ProcessStartInfo("python3", Path.Combine(stubs, "stubs", "stubs.py") + " 0") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true });
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + stand_in.StandardOutput.ReadLine());
+            return stand_in;
         }
 
         /// <summary>

@@ -176,23 +176,11 @@ namespace Callisto.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "callisto-stubs-" + NewGuid()) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(folder);
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
 
-            string stubs = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(stubs, "stubs")))
-                stubs = Path.GetDirectoryName(stubs.TrimEnd(Path.DirectorySeparatorChar));
-
-            using (Process stand_in = Process.Start(new ProcessStartInfo("python3", Path.Combine(stubs, "stubs", "stubs.py") + " " + port) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true }))
+            using (Process stand_in = TestServer.StandIn(folder))
             {
                 try
                 {
-                    Assert.True(TestServer.WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch { return false; } }));
-
-                    // What http_proxy in the program's environment gives it.
-                    WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
                     Settings.ServerName = "web room";
                     Settings.ServerTopic = "all about webs";
                     Settings.ServerPort = 54321;
