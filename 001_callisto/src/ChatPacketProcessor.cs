@@ -182,6 +182,12 @@ namespace callisto
 
             userobj.logged_in = true;
             userobj.SendPacket(ChatPacketHelpers.LoginAck(userobj));
+
+            // A level set while joining, as an auto-login does, was not told then: the user was not
+            // logged in yet.
+            if (userobj.level > AdminLevel.Normal)
+                userobj.SendPacket(ChatPacketHelpers.OpChange(userobj.level));
+
             userobj.SendPacket(ChatPacketHelpers.TopicFirst(Settings.ServerTopic));
             userobj.SendUserlist();
 

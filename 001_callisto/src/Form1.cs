@@ -41,6 +41,11 @@ namespace callisto
             ServerEvents.Plugins = new CallistoPluginManager();
             Directory.CreateDirectory(Settings.Path + "Plugins");
             Directory.CreateDirectory(Settings.Path + "Scripts");
+            Directory.CreateDirectory(Settings.Path + "Extensions");
+
+            // Script extensions, which every script loaded from now on gets.
+            foreach (string file in Directory.GetFiles(Settings.Path + "Extensions", "*.dll"))
+                Scripting.ScriptManager.Extensions.Add(System.Reflection.Assembly.LoadFrom(file));
 
             TableLayoutPanel room = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
             this.AddRow(room, "Room name", this.name);
@@ -57,6 +62,8 @@ namespace callisto
             buttons.Controls.AddRange(new Control[] { this.start, this.stop });
             this.AddRow(room, "", buttons);
             this.AddRow(room, "UDP", this.udp);
+            // An empty last row takes the height left over, so the rows above keep theirs.
+            room.RowCount = room.Controls.Count / 2 + 1;
 
             foreach (ICallisto.Language l in Helpers.Languages)
                 this.language.Items.Add(l.ToString());

@@ -182,7 +182,8 @@ namespace callisto
 
             try
             {
-                while (this.sock.Available > 0)
+                // Available is 0 for an empty datagram, which would hold up those behind it.
+                while (this.sock.Poll(0, SelectMode.SelectRead))
                 {
                     EndPoint ep = new IPEndPoint(IPAddress.Any, 0);
                     int size = this.sock.ReceiveFrom(this.buffer, ref ep);

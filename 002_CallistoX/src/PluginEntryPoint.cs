@@ -500,7 +500,7 @@ namespace CallistoX {
 
             // check for kiddy'd text appending (A) to any text that's been typed
             if (KiddyManager.IsKiddied(userobj))
-                return "\x0313" + Helpers.StripColors(text) + "(A)";
+                return "\x03" + "13" + Helpers.StripColors(text) + "(A)";
 
             // check for custom name
             if (!userobj.IsLinked && Settings.CustomNamesOn
@@ -640,7 +640,7 @@ namespace CallistoX {
             
             // print out id of caller
             if (command_text == "id")
-                Callisto.Print(userobj, "\x0314" + userobj.Name + ": " + userobj.Id);
+                Callisto.Print(userobj, "\x03" + "14" + userobj.Name + ": " + userobj.Id);
             // process idle command
             if (command_text == "idle" || command_text == "idles") IdleManager.Add(userobj);
 

@@ -104,6 +104,7 @@ namespace CallistoX
             if (userobj.Vroom == 0)
             {
                 Callisto.Room.Topic = text;
+                ForceClock(Settings.TopicClock);
 
                 if (StringTemplate.GetString(STType.AdminCommands, 20) != null)
                     Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 20).Replace("+n", nX));

@@ -105,6 +105,7 @@ namespace CallistoX {
             }
             else {
                 Callisto.Room.UpdateURL();
+                Callisto.SendURL(string.Empty, string.Empty);
                 URLManager.Current = new URLItem { address = string.Empty, text = string.Empty };
             }
         }
@@ -129,6 +130,7 @@ namespace CallistoX {
                 }
                 else {
                     Callisto.Room.UpdateURL();
+                    Callisto.SendURL(string.Empty, string.Empty);
                     URLManager.Current = new URLItem { address = string.Empty, text = string.Empty };
                 }
             }
@@ -143,6 +145,7 @@ namespace CallistoX {
                 Settings.UrlOn = false;
 
                 Callisto.Room.UpdateURL();
+                Callisto.SendURL(string.Empty, string.Empty);
                 URLManager.Current = new URLItem { address = string.Empty, text = string.Empty };
             }
         }
@@ -169,6 +172,7 @@ namespace CallistoX {
                 // not resent on each rotation.
                 if (item.address != URLManager.Current.address || item.text != URLManager.Current.text) {
                     Callisto.Room.UpdateURL(items[URLManager.Position].address, items[URLManager.Position].text);
+                    Callisto.SendURL(item.address, item.text);
                     URLManager.Current = item;
                 }
             }

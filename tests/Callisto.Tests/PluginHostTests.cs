@@ -183,6 +183,66 @@ namespace Callisto.Tests
             }
         }
 
+        // Kiddied text goes out in colour 13: the colour byte, then "13".
+        [Fact]
+        public void KiddiedUsersTextIsColoured()
+        {
+            using (TestServer server = new TestServer(WithCallistoX))
+            using (AresTestClient ann = Admin(server))
+            using (AresTestClient bob = new AresTestClient(server.Port))
+            {
+                Assert.True(bob.Login("bob"));
+                ann.Send(ProtoMessage.Public, "#kiddy bob");
+                Assert.NotNull(bob.WaitFor(ProtoMessage.NoSuch, "bob has been kiddied by ann"));
+
+                bob.Send(ProtoMessage.Public, "hi");
+                Assert.NotNull(ann.WaitFor(ProtoMessage.Public, "bob|\x03" + "13hi(A)"));
+            }
+        }
+
+        [Fact]
+        public void NewTopicAndBannersReachTheUsersPresent()
+        {
+            using (TestServer server = new TestServer(WithCallistoX))
+            using (AresTestClient ann = Admin(server))
+            using (AresTestClient bob = new AresTestClient(server.Port))
+            {
+                Assert.True(bob.Login("bob"));
+                ann.Send(ProtoMessage.Public, "#topic fresh news");
+                Assert.NotNull(bob.WaitFor(ProtoMessage.Topic, "fresh news"));
+
+                ann.Send(ProtoMessage.Public, "#url on");
+                ann.Send(ProtoMessage.Public, "#addurl http://banner.test/ see this");
+                Assert.NotNull(bob.WaitFor(ProtoMessage.Url, "http://banner.test/|see this"));
+                ann.Send(ProtoMessage.Public, "#url off");
+                Assert.Equal("|", bob.WaitFor(ProtoMessage.Url).Text);
+            }
+        }
+
+        // The auto-login sets the level while the user joins, before the login is acked.
+        [Fact]
+        public void AutoLoginTellsTheUserItsLevel()
+        {
+            using (TestServer server = new TestServer(WithCallistoX))
+            using (AresTestClient ann = Admin(server))
+            {
+                Guid guid = Guid.NewGuid();
+
+                using (AresTestClient bob = new AresTestClient(server.Port))
+                {
+                    Assert.True(bob.Login("bob", guid));
+                    ann.Send(ProtoMessage.Public, "#addautologin bob 1");
+                    Assert.NotNull(bob.WaitFor(ProtoMessage.OpChange));
+                }
+
+                using (AresTestClient bob = new AresTestClient(server.Port))
+                {
+                    Assert.True(bob.Login("bob", guid));
+                    Assert.NotNull(bob.WaitFor(ProtoMessage.OpChange));
+                }
+            }
+        }
+
         // A plugin whose dll is no assembly fails to load, from the autoload list or directly,
         // and is not kept.
         [Fact]

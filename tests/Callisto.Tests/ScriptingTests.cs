@@ -256,6 +256,24 @@ namespace Callisto.Tests
             }
         }
 
+        // The test assembly, laid in Extensions/, holds the static Twice below.
+        [Fact]
+        public void ScriptCallsAStaticFromAnExtension()
+        {
+            using (TestServer server = new TestServer(folder =>
+            {
+                Directory.CreateDirectory(folder + "Extensions");
+                File.Copy(typeof(ScriptingTests).Assembly.Location, folder + "Extensions/Callisto.Tests.dll");
+                WriteScript(folder, "e.js", "function onJoin(userobj) { print(Twice.of('ab')); }\n");
+                File.WriteAllText(folder + "scriptloader", "e.js");
+            }))
+            using (AresTestClient ann = new AresTestClient(server.Port))
+            {
+                Assert.True(ann.Login("ann"));
+                Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "abab"));
+            }
+        }
+
         // 127.0.0.1 resolves to localhost; the client is banned at join or when the lookup
         // arrives, whichever comes first.
         [Fact]
@@ -281,6 +299,26 @@ namespace Callisto.Tests
                     BanManager.Clear();
                 }
             }
+        }
+    }
+}
+
+namespace Extensions.Statics
+{
+    /// <summary>
+    /// A script extension: Twice.of(text) gives the text twice.
+    /// </summary>
+    public class Twice : Jurassic.Library.ObjectInstance
+    {
+        public Twice(Jurassic.ScriptEngine engine) : base(engine)
+        {
+            this.PopulateFunctions();
+        }
+
+        [Jurassic.Library.JSFunction(Name = "of")]
+        public static string Of(string text)
+        {
+            return text + text;
         }
     }
 }

@@ -125,6 +125,8 @@ namespace Callisto.Tests
             {
                 IPEndPoint me = (IPEndPoint)node.Client.LocalEndPoint;
                 Assert.True(TestServer.WaitFor(() => UdpStats.AckInfoHits == 1));
+                // An empty datagram first, which must not hold up the request behind it.
+                search.Send(new byte[0], 0, new IPEndPoint(IPAddress.Loopback, server.Port));
                 search.Send(new byte[] { 0x02 }, 1, new IPEndPoint(IPAddress.Loopback, server.Port));
                 byte[] reply = Expect(search, UdpMessage.OP_SERVERLIST_ACKINFO);
 
