@@ -16,8 +16,6 @@ namespace CallistoX {
         public PluginEntryPoint() {
             // create the actual user control
             gui = new PluginGUI();
-            // assign the room search request queuer
-            Callisto.RoomSearch = new RoomSearch();
         }
 
         /// <summary>
@@ -35,6 +33,9 @@ namespace CallistoX {
                 callback = value;
                 // set the CallistoX API so we can have global api calls properly routed
                 Callisto.Set(callback);
+                // assign the room search request queuer; its thread reads the host's data path and
+                // nodes at once, so it starts only once the host is known
+                Callisto.RoomSearch = new RoomSearch();
             }
         }
 
