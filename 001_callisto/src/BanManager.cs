@@ -94,14 +94,15 @@ namespace callisto
         }
 
         /// <summary>
-        /// Any error, including a missing file, is swallowed. Entries read before it stay loaded
-        /// and the rest are skipped.
+        /// Any error, including a missing file, is swallowed and the file is closed. Entries read
+        /// before it stay loaded and the rest are skipped.
         /// </summary>
         public static void Load()
         {
+            FileStream file = null;
             try
             {
-                FileStream file = new FileStream(Settings.Path + "bans.xml", FileMode.Open);
+                file = new FileStream(Settings.Path + "bans.xml", FileMode.Open);
                 var reader = XmlReader.Create(new StreamReader(file));
                 reader.MoveToContent();
                 reader.ReadSubtree().ReadToFollowing("bans");
@@ -140,6 +141,7 @@ namespace callisto
             }
             catch
             {
+                if (file != null) file.Close();
             }
         }
 

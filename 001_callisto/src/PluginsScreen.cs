@@ -80,9 +80,10 @@ namespace callisto
         {
             this.loaded_list.Clear();
             this.listBox1.Items.Clear();
+            FileStream stream = null;
             try
             {
-                FileStream stream = new FileStream(Settings.Path + "plugins.xml", FileMode.Open);
+                stream = new FileStream(Settings.Path + "plugins.xml", FileMode.Open);
                 XmlReader reader = XmlReader.Create(new StreamReader(stream));
                 reader.MoveToContent();
                 reader.ReadSubtree().ReadToFollowing("plugins");
@@ -124,6 +125,7 @@ namespace callisto
             }
             catch
             {
+                if (stream != null) stream.Close();
             }
         }
 
@@ -236,6 +238,9 @@ namespace callisto
                         }
                         else
                         {
+                            this.listBox1.Items.Remove(this.loaded_list.Find(x => x.plugin_name == item.plugin_name));
+                            this.loaded_list.RemoveAll(x => x.plugin_name == item.plugin_name);
+                            this.UpdateAutoLoadList();
                             MessageBox.Show("Failed in loading plugin!");
                         }
                     }

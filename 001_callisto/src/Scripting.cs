@@ -214,7 +214,7 @@ namespace callisto
         public delegate void UdpReportDelegate();
         public event UdpReportDelegate OnUdpReport;
 
-        private bool terminate = false;
+        private volatile bool terminate = false;
         private System.Net.Sockets.TcpListener tserver;
         private UdpListener userver;
         private WebServer wserver;
@@ -372,7 +372,10 @@ namespace callisto
                     if (pos > -1)
                         UserPool.Pool[pos] = new UserObject(sock, (ushort)pos, time);
                     else
+                    {
                         sock.Disconnect(false);
+                        sock.Close();
+                    }
                 }
             }
         }

@@ -131,7 +131,7 @@ namespace callisto
 
                 File.WriteAllText(Settings.Path + @"Scripts\blank.js\blank.js", sb.ToString());
             }
-            catch { }
+            catch (Exception e) { MessageBox.Show(e.Message, "Callisto Script Builder"); }
         }
 
         private void BuildAutorunScript()
@@ -143,7 +143,7 @@ namespace callisto
             {
                 File.WriteAllText(file, text);
             }
-            catch { }
+            catch (Exception e) { MessageBox.Show(e.Message, "Callisto Script Builder"); }
         }
 
         private void BuildLiveScript()
@@ -340,7 +340,7 @@ namespace callisto
 
                 File.WriteAllText(Settings.Path + @"Scripts\live.js\live.js", sb.ToString());
             }
-            catch { }
+            catch (Exception e) { MessageBox.Show(e.Message, "Callisto Script Builder"); }
         }
 
         protected override void Dispose(bool disposing)

@@ -18,8 +18,9 @@ namespace callisto
             items.RemoveAll(i => i.ExternalIP.Equals(userobj.ExternalIP) && i.Name == userobj.Name);
             items.Insert(0, new UserRecord(userobj));
 
-            // Keeps the list bounded: when it passes 1500 entries, 500 are removed in one step.
-            if (items.Count > 1500) { items.RemoveRange(0, 500); }
+            // Keeps the list bounded: when it passes 1500 entries, the 500 oldest are removed in
+            // one step.
+            if (items.Count > 1500) { items.RemoveRange(items.Count - 500, 500); }
         }
 
         /// <summary>

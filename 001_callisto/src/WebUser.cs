@@ -224,15 +224,16 @@ namespace callisto
             if (Helpers.IsTextFlood(this))
                 return true;
 
-            // Newest post first. The list is trimmed back to four, and the result is true only
-            // when those four are identical.
+            // Newest post first. The list is trimmed back to four, and the result is true when
+            // those four are identical; otherwise the rate check below decides.
             this.recent_posts.Insert(0, text);
 
             if (this.recent_posts.Count == 5)
             {
                 this.recent_posts.RemoveAt(4);
 
-                return this.recent_posts.TrueForAll(str => str == this.recent_posts[0]);
+                if (this.recent_posts.TrueForAll(str => str == this.recent_posts[0]))
+                    return true;
             }
 
             // Posts more than one time unit after the last window start begin a new window. Within

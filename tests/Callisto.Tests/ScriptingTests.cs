@@ -74,7 +74,8 @@ namespace Callisto.Tests
             }
         }
 
-        // The quote in the Sql value would break the statement were it not bound as a parameter.
+        // The quote in the Sql value would break the statement were it not bound as a parameter;
+        // a boolean or null takes its own placeholder.
         // "go" has no target, which reaches onCommand as null.
         [Fact]
         public void ScriptObjectsWorkFromAScript()
@@ -96,6 +97,7 @@ namespace Callisto.Tests
                     "  sql.query(new Query('CREATE TABLE seen (name TEXT)'));\n" +
                     "  sql.query(new Query('INSERT INTO seen VALUES ({0})', \"o'brien\"));\n" +
                     "  print(userobj, 'sql ' + sql.query(new Query('SELECT name FROM seen WHERE name = {0}', \"o'brien\"))[0].name);\n" +
+                    "  print(userobj, 'bound ' + sql.query(new Query('SELECT {0} AS a, {1} AS b, {2} AS c', true, null, 'last'))[0].c);\n" +
                     "  print(userobj, 'base64 ' + Base64.encode('hi') + ' ' + Base64.decode(Base64.encode('h\u00e9llo')));\n" +
                     "  var h = Hashlink.decode(Hashlink.encode({ name: 'elsewhere', ip: '10.0.0.1', port: 5000 }));\n" +
                     "  print(userobj, 'hashlink ' + h.name + ' ' + h.ip + ':' + h.port);\n" +
@@ -115,6 +117,7 @@ namespace Callisto.Tests
                 Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "users ann,bob bob true"));
                 Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "stored kept 3"));
                 Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "sql o'brien"));
+                Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "bound last"));
                 Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "base64 aGk= h\u00e9llo"));
                 Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "hashlink elsewhere 10.0.0.1:5000"));
 
@@ -146,6 +149,8 @@ namespace Callisto.Tests
                 ann.Send(ProtoMessage.Command, "boom");
                 Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "error in e.js line 3: ReferenceError: nothing is not defined"));
 
+                // A fifth line within two seconds would be a flood.
+                System.Threading.Thread.Sleep(2000);
                 ann.Send(ProtoMessage.Command, "loadscript bad.js");
                 Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "error in bad.js line 2"));
                 ann.Send(ProtoMessage.Command, "listscripts");
@@ -207,6 +212,8 @@ namespace Callisto.Tests
                     Settings.js_enabled = true;
                 }
 
+                // A fifth line within two seconds would be a flood.
+                System.Threading.Thread.Sleep(2000);
                 ann.Send(ProtoMessage.Command, "listscripts");
                 Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "loaded scripts: 0"));
                 ann.Send(ProtoMessage.Command, "loadscript l.js");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
@@ -167,6 +168,51 @@ namespace Callisto.Tests
                 {
                     direct.Login(NewGuid(), "direct");
                     Assert.Equal("ACK:6:direct", direct.WaitFor("ACK:"));
+                }
+            }
+        }
+
+        // Five quick lines drop the poster though they differ and come after other lines; a rejoin
+        // within 15 seconds is refused though the join records are full.
+        [Fact]
+        public void WebFloodersAreDroppedAndTooSoonRejoinsRefused()
+        {
+            using (TestServer server = new TestServer())
+            {
+                using (WebClient alice = new WebClient(server.Port, "127.0.0.51", false))
+                {
+                    alice.Login(NewGuid(), "alice");
+                    alice.WaitFor("ACK:");
+
+                    for (int i = 1; i <= 8; i++)
+                    {
+                        if (i == 4)
+                            System.Threading.Thread.Sleep(2000);
+                        alice.Send("PUBLIC:line " + i);
+                    }
+                    Assert.True(alice.IsDropped());
+                }
+
+                UserRecord filler = UserRecordManager.items[0];
+                UserRecordManager.items.AddRange(Enumerable.Repeat(filler, 1500 - UserRecordManager.items.Count));
+
+                try
+                {
+                    using (WebClient bob = new WebClient(server.Port, "127.0.0.52", false))
+                    {
+                        bob.Login(NewGuid(), "bob");
+                        Assert.Equal("ACK:3:bob", bob.WaitFor("ACK:"));
+                    }
+
+                    using (WebClient robert = new WebClient(server.Port, "127.0.0.52", false))
+                    {
+                        robert.Login(NewGuid(), "robert");
+                        Assert.True(robert.IsDropped());
+                    }
+                }
+                finally
+                {
+                    UserRecordManager.items.RemoveAll(r => r == filler);
                 }
             }
         }

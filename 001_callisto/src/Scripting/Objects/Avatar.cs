@@ -81,11 +81,11 @@ namespace callisto.Scripting.Objects
         {
             Thread thrd;
             // Only one download per instance at a time; a second call returns false. busy is set
-            // inside the worker thread and cleared only after the result is queued.
+            // before the worker thread starts and cleared only after the result is queued.
             if (busy) return false;
+            busy = true;
             thrd = new Thread(new ThreadStart(() =>
             {
-                busy = true;
                 string src = string.Empty;
                 // The argument is only passed back as Arg; the address always comes from the src
                 // property.

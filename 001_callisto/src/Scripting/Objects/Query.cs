@@ -58,6 +58,12 @@ namespace callisto.Scripting.Objects
                     else
                         _params.Add(new SQLiteParameter("@var" + c++, double.Parse(a[p].ToString())));
                 }
+                else if (a[p] is bool)
+                    _params.Add(new SQLiteParameter("@var" + c++, (bool)a[p]));
+                else if (a[p] == Null.Value || a[p] == Undefined.Value)
+                    _params.Add(new SQLiteParameter("@var" + c++, DBNull.Value));
+                else
+                    _params.Add(new SQLiteParameter("@var" + c++, a[p].ToString()));
 
 
             }

@@ -38,7 +38,7 @@ namespace callisto.Scripting.Statics
                             child = child.NextUser();
                         }
                     }
-                    catch { }
+                    catch (Exception e) when (!(e is JavaScriptException)) { }
                 }
             }
         }
@@ -65,7 +65,7 @@ namespace callisto.Scripting.Statics
                             child = child.NextUser();
                         }
                     }
-                    catch { }
+                    catch (Exception e) when (!(e is JavaScriptException)) { }
                 }
             }
         }
@@ -92,7 +92,7 @@ namespace callisto.Scripting.Statics
                             child = child.NextUser();
                         }
                     }
-                    catch { }
+                    catch (Exception e) when (!(e is JavaScriptException)) { }
                 }
             }
         }
