@@ -3,7 +3,8 @@
 Answers the JSON the caller deserializes: total, pages, result_type, has_related_words and a
 list of entries (thumbs_up, defid, definition, thumbs_down, word, current_vote, example,
 permalink), taken from data/urban.txt: one entry a line, "word<TAB>definition<TAB>example".
-An unknown word gets an empty list, which the caller prints as not found.
+An entry whose example is empty is sent with a null example. An unknown word gets an empty list, which
+the caller prints as not found.
 """
 import json
 import os
@@ -20,7 +21,7 @@ def handle(url, body):
             fields = line.rstrip("\n").split("\t")
             if len(fields) == 3 and fields[0].lower() == term.lower():
                 entries.append({"thumbs_up": 0, "defid": number, "definition": fields[1], "thumbs_down": 0,
-                                "word": fields[0], "current_vote": "", "example": fields[2],
+                                "word": fields[0], "current_vote": "", "example": fields[2] or None,
                                 "permalink": "http://www.urbandictionary.com/define.php?term=" + quote(fields[0])})
     reply = {"total": len(entries), "pages": 1 if entries else 0,
              "result_type": "exact" if entries else "no_results", "has_related_words": False,

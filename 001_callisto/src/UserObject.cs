@@ -380,11 +380,11 @@ namespace callisto
         public byte Age { get { return this.age; } set { this.age = value; } }
 
         /// <summary>
-        /// Null or empty clears the avatar.
+        /// Null or empty clears the avatar; a user with none reads null, as plugins expect.
         /// </summary>
         public byte[] Avatar
         {
-            get { return this.avatar; }
+            get { return this.avatar.Length > 0 ? this.avatar : null; }
             set
             {
                 this.avatar = value ?? new byte[0];

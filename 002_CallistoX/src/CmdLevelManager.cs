@@ -154,11 +154,12 @@ namespace CallistoX
             // override.
             items.Add(new CmdItem { Name = Cmd.enableavatar, Level = AdminLevel.Moderator });
 
+            System.IO.FileStream file = null;
             try
             {
                 // If the file is missing, this throws, the catch skips the whole load, and the
                 // defaults above stay.
-                System.IO.FileStream file = new System.IO.FileStream(Callisto.DataPath + "levels.xml", System.IO.FileMode.Open);
+                file = new System.IO.FileStream(Callisto.DataPath + "levels.xml", System.IO.FileMode.Open);
 
                 XmlReader reader = XmlReader.Create(new System.IO.StreamReader(file));
 
@@ -195,6 +196,7 @@ namespace CallistoX
             }
             catch
             {
+                if (file != null) file.Close();
             }
 
             // Rows are added in list order, after overrides, so each combo starts at the effective

@@ -65,13 +65,13 @@ namespace CallistoX
                 // check for and re-apply bad avatar
                 for (IUser userobj = Callisto.FirstUser; userobj != null; userobj = userobj.NextUser)
                     if (rem_av_items.Contains(userobj.Guid))
-                        if (!userobj.Avatar.SequenceEqual(_avatar))
+                        if (userobj.Avatar == null || !userobj.Avatar.SequenceEqual(_avatar))
                             userobj.Avatar = _avatar;
 
                 if (Callisto.Linker.IsLinked)
                     for (IUser userobj = Callisto.FirstLinked; userobj != null; userobj = userobj.NextUser)
                         if (rem_av_items.Contains(userobj.Guid))
-                            if (!userobj.Avatar.SequenceEqual(_avatar))
+                            if (userobj.Avatar == null || !userobj.Avatar.SequenceEqual(_avatar))
                                 userobj.Avatar = _avatar;
             }
             else
@@ -97,6 +97,7 @@ namespace CallistoX
                 Bitmap demo = new Bitmap(90, 90);
                 Graphics graph = Graphics.FromImage(demo);
                 graph.FillRectangle(Brushes.White, new Rectangle(0, 0, 90, 90));
+                graph.Dispose();
                 return demo;
             }
         }

@@ -48,6 +48,7 @@ namespace CallistoX
             this.vroom = vroom;
             this.query = query;
 
+            busy = true;
             thread = new Thread(Work);
             thread.Start();
         }
@@ -87,15 +88,16 @@ namespace CallistoX
 
         void Work()
         {
-            // Stays true for the whole request; Query checks it to reject overlapping lookups.
-            busy = true;
+            // busy, set by Query, stays true for the whole request, so overlapping lookups are
+            // rejected.
+            WebResponse res = null;
 
             try
             {
                 // The word is percent-escaped so that spaces and symbols form a valid path
                 // segment.
                 WebRequest req = WebRequest.Create("http://www.thefreedictionary.com/" + Uri.EscapeDataString(query));
-                WebResponse res = req.GetResponse();
+                res = req.GetResponse();
 
                 StreamReader sr = new StreamReader(res.GetResponseStream());
 
@@ -245,6 +247,7 @@ namespace CallistoX
             }
             catch
             {
+                if (res != null) res.Close();
             }
 
             // Reached after success and after a swallowed exception alike, so a failed request

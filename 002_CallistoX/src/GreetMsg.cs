@@ -217,11 +217,12 @@ namespace CallistoX
 		
 		public static void Load()
 		{
+			FileStream FStream = null;
 			try
 			{
 				// FileMode.Open throws when the file is missing, and the catch then leaves the
 				// list unchanged.
-				FileStream FStream = new FileStream( Callisto.DataPath + "greetings.xml", FileMode.Open );
+				FStream = new FileStream( Callisto.DataPath + "greetings.xml", FileMode.Open );
 
 				XmlReader XReader = XmlReader.Create( new StreamReader( FStream ) );
 
@@ -247,6 +248,7 @@ namespace CallistoX
 			}
 			catch
 			{
+				if (FStream != null) FStream.Close();
 			}
 		}
 

@@ -85,9 +85,10 @@ namespace CallistoX
         {
             // A missing or malformed file is ignored; entries read before the failure stay in the
             // list.
+            FileStream stream = null;
             try
             {
-                FileStream stream = new FileStream(Callisto.DataPath + "lowers.xml", FileMode.Open);
+                stream = new FileStream(Callisto.DataPath + "lowers.xml", FileMode.Open);
                 XmlReader reader = XmlReader.Create(new StreamReader(stream));
                 reader.MoveToContent();
                 reader.ReadSubtree().ReadToFollowing("lowers");
@@ -105,7 +106,10 @@ namespace CallistoX
                 stream.Flush();
                 stream.Close();
             }
-            catch { }
+            catch
+            {
+                if (stream != null) stream.Close();
+            }
         }
 
         /// <summary>

@@ -33,9 +33,9 @@ namespace CallistoX
             // All quotes are stripped and the ends trimmed, so "\"10.0.\"" is stored as 10.0.
             string ipformatted = ip.Replace("\"", "").Trim();
 
-            // Adding a prefix that is already listed does nothing: no announcement, log line or
-            // save.
-            if(!items.Contains(ipformatted))
+            // Adding an empty prefix, which every address starts with, or one that is already
+            // listed does nothing: no announcement, log line or save.
+            if(ipformatted.Length > 0 && !items.Contains(ipformatted))
             {
                 if(StringTemplate.GetString(STType.AdminCommands, 18) != null)
                 {
@@ -143,10 +143,11 @@ namespace CallistoX
 
         public static void Load()
         {
+            FileStream file = null;
             try
             {
                 // If the file is missing, this throws and the catch leaves the list as it was.
-                FileStream file = new FileStream(Callisto.DataPath + "rangebans.xml", FileMode.Open);
+                file = new FileStream(Callisto.DataPath + "rangebans.xml", FileMode.Open);
 
                 XmlReader reader = XmlReader.Create(new StreamReader(file));
 
@@ -172,6 +173,7 @@ namespace CallistoX
             }
             catch
             {
+                if (file != null) file.Close();
             }
         }
 

@@ -31,7 +31,7 @@ namespace CallistoX
         /// Checked at the top of both worker loops, so after Kill the thread returns within about
         /// one loop pass, around 100 ms during a scan.
         /// </summary>
-        public bool terminate;
+        public volatile bool terminate;
 
         /// <summary>
         /// The worker never edits this list in place; it assigns a new list built from a scan's
@@ -49,6 +49,7 @@ namespace CallistoX
         /// </summary>
         public RoomSearch()
         {
+            terminate = false;
             thread = new Thread(BackgroundWorker);
             thread.Start();
         }
@@ -147,7 +148,6 @@ namespace CallistoX
         {
             List<RoomSearchObject> channels = new List<RoomSearchObject>();
 
-            terminate = false;
             // A cached list both seeds the first probe round and is served to queries at once;
             // with no cache, only the seed list is probed and items stays empty until a scan
             // succeeds.
@@ -187,7 +187,7 @@ namespace CallistoX
                     while (true)
                     {
                         uint t = Helpers.UnixTimestamp();
-                        if (terminate) return;
+                        if (terminate) { s.Close(); return; }
 
                         // The round ends once 10 seconds pass with no probe sent and no reply
                         // accepted; for example, lastxchannel 1000 and t 1010 give count 0 and
@@ -286,6 +286,7 @@ namespace CallistoX
                         }
                         Thread.Sleep(50);
                     }
+                    s.Close();
                     // A round with two or fewer kept rooms leaves items and the cache file
                     // untouched.
                     if (results.Count > 2)

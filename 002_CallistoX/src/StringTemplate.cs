@@ -481,9 +481,10 @@ namespace CallistoX
 		/// </summary>
 		private static void LoadXML()
 		{
+			FileStream fs = null;
 			try
 			{
-				FileStream fs = new FileStream(Callisto.DataPath + "strings.xml", FileMode.Open);
+				fs = new FileStream(Callisto.DataPath + "strings.xml", FileMode.Open);
 				XmlReader xr = XmlReader.Create(new StreamReader(fs));
 				xr.MoveToContent();
 				xr.ReadSubtree().ReadToFollowing("strings");
@@ -491,9 +492,9 @@ namespace CallistoX
 				{
 					xr.ReadSubtree().ReadToFollowing("type");
 					// Enum.Parse throws for a type name that is not an STType member, and
-					// int.Parse and the Base64 decode throw on malformed content. The empty catch
-					// then ends the whole load: overrides applied before that item stay, and the
-					// rest keep their defaults.
+					// int.Parse and the Base64 decode throw on malformed content. The catch then
+					// closes the file and ends the whole load: overrides applied before that item
+					// stay, and the rest keep their defaults.
 					STType type = (STType)Enum.Parse(typeof(STType), xr.ReadElementContentAsString());
 					xr.ReadToFollowing("index");
 					int index = int.Parse(xr.ReadElementContentAsString());
@@ -513,6 +514,7 @@ namespace CallistoX
 			}
 			catch
 			{
+				if (fs != null) fs.Close();
 			}
 		}
 
@@ -536,9 +538,9 @@ namespace CallistoX
 						delegate(STObj x)
 						{
 							// The delegate runs inside ForEach during this loop pass, so it reads
-							// the current c. The cell value is cast to string, so the cell must
-							// hold text.
-							x.Text = (string)grid.Rows[c].Cells[0].Value;
+							// the current c. A cleared cell holds no text and empties the
+							// template.
+							x.Text = Convert.ToString(grid.Rows[c].Cells[0].Value);
 						});
 				}
 			}

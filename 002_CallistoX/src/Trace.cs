@@ -39,6 +39,7 @@ namespace CallistoX
             this.query = query.ExternalIP.ToString();
             this.name = query.Name;
 
+            busy = true;
             thread = new Thread(Work);
             thread.Start();
         }
@@ -64,18 +65,18 @@ namespace CallistoX
             this.query = ip;
             this.name = ip;
 
+            busy = true;
             thread = new Thread(Work);
             thread.Start();
         }
 
         void Work()
         {
-            busy = true;
-
+            WebResponse response = null;
             try
             {
                 WebRequest request = HttpWebRequest.Create("http://trace.example/trace/q1.php?q=" + this.query);
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 Stream stream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(stream, Encoding.Default);
 
@@ -118,6 +119,7 @@ namespace CallistoX
             }
             catch
             {
+                if (response != null) response.Close();
                 // Any failure, from the request to a short reply, prints template 1 with the
                 // traced name.
                 if (StringTemplate.GetString(STType.Trace, 1) != null)
@@ -144,11 +146,11 @@ namespace CallistoX
         public void SetTime(string _lat, string _lon)
         {
             float lat;
-            if (!float.TryParse(_lat, out lat))
+            if (!float.TryParse(_lat, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out lat))
                 return;
 
             float lon;
-            if (!float.TryParse(_lon, out lon))
+            if (!float.TryParse(_lon, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out lon))
                 return;
 
             got_time = true;

@@ -43,6 +43,7 @@ namespace CallistoX
 				return;
 			}
 
+			busy = true;
 			thread = new Thread(new ParameterizedThreadStart(Translate));
 			// Only the user's name is kept, not the object, so the worker looks the user up again
 			// once the reply arrives.
@@ -56,16 +57,16 @@ namespace CallistoX
 		/// <param name="args">Credentials object</param>
 		private static void Translate(Object args)
 		{
-			// The worker sets busy itself and clears it at the end whether the request succeeds or
-			// throws, because the catch swallows every exception.
-			busy = true;
+			// The caller sets busy before starting this worker, which clears it at the end whether
+			// the request succeeds or throws, because the catch swallows every exception.
+			WebResponse response = null;
 
 			try
 			{
 				TranslatorCredentials credentials = args as TranslatorCredentials;
 
 				WebRequest request = WebRequest.Create(credentials.ToString());
-				WebResponse response = request.GetResponse();
+				response = request.GetResponse();
 	
 				Stream stream = response.GetResponseStream();            
 				StreamReader reader = new StreamReader(stream, Encoding.UTF8);
@@ -94,7 +95,7 @@ namespace CallistoX
 					}
 				}
 			}
-			catch (Exception) { }
+			catch (Exception) { if (response != null) response.Close(); }
 			busy = false;
 		}
 

@@ -51,7 +51,7 @@ namespace CallistoX
         {
             get
             {
-                string item = definition.Replace("\r", "").Replace("<br/>", "\r\n");
+                string item = (definition ?? string.Empty).Replace("\r", "").Replace("<br/>", "\r\n");
                 // A single Replace is not enough: three breaks in a row become two, so it repeats
                 // until no doubled break remains.
                 while (item.Contains("\r\n\r\n"))
@@ -68,7 +68,7 @@ namespace CallistoX
         {
             get
             {
-                string item = example.Replace("\r", "").Replace("<br/>", "\r\n");
+                string item = (example ?? string.Empty).Replace("\r", "").Replace("<br/>", "\r\n");
                 while (item.Contains("\r\n\r\n"))
                     item = item.Replace("\r\n\r\n", "\r\n");
                 item = Regex.Replace(item, "<(.|\\n)*?>", string.Empty, RegexOptions.IgnoreCase);
@@ -87,13 +87,12 @@ namespace CallistoX
 
         public void Query(ushort vroom, string query)
         {
-            // A lookup already running makes this call print template 0 and return; that notice
-            // goes to the vroom of the running lookup, held in this.vroom, not to the new caller's
-            // vroom.
+            // A lookup already running makes this call print template 0 to the new caller's
+            // vroom and return.
             if (busy)
             {
                 if (StringTemplate.GetString(STType.UrbanDictionary, 0) != null)
-                    Callisto.Print(this.vroom, StringTemplate.GetString(STType.UrbanDictionary, 0), (this.vroom == 0) ? true : false);
+                    Callisto.Print(vroom, StringTemplate.GetString(STType.UrbanDictionary, 0), (vroom == 0) ? true : false);
 
                 return;
             }
@@ -101,16 +100,15 @@ namespace CallistoX
             this.vroom = vroom;
             this.query = query;
 
+            busy = true;
             thread = new Thread(Work);
             thread.Start();
         }
 
         void Work()
         {
-            // Cleared only at the end of Work, so each lookup holds the instance until all its
-            // output is printed.
-            busy = true;
-            
+            // busy, set by Query, is cleared only at the end of Work, so each lookup holds the
+            // instance until all its output is printed.
             UrbanItem[] items = GetDefinitions(query);
 
             if (items.Length > 0)
@@ -183,10 +181,11 @@ namespace CallistoX
         /// </summary>
         UrbanItem[] GetDefinitions(string _text)
         {
+            WebResponse response = null;
             try
             {
                 WebRequest request = HttpWebRequest.Create("http://www.urbandictionary.com/iphone/search/define?term=" + Uri.EscapeDataString(_text));
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 Stream stream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(stream, Encoding.UTF8);
                 string body = reader.ReadToEnd();
@@ -195,11 +194,12 @@ namespace CallistoX
                 stream.Close();
                 response.Close();
                 UrbanResponse result = Deserialize(body);
-                if (result == null) return new UrbanItem[0];
+                if (result == null || result.list == null) return new UrbanItem[0];
                 return result.list;
             }
             catch
             {
+                if (response != null) response.Close();
                 return new UrbanItem[0];
             }
         }

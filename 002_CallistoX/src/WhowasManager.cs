@@ -63,7 +63,7 @@ namespace CallistoX
             // for the same join, or FindLast returns the record just added.
             WhowasItem item = items.FindLast(x => x.ExternalIP == userobj.ExternalIP.ToString());
 
-            if ((item != null) && (item.Name != userobj.Name) && (StringTemplate.GetString(STType.LastSeen, 0) != null))
+            if ((item != null) && (item.Name != Helpers.StripColors(userobj.Name)) && (StringTemplate.GetString(STType.LastSeen, 0) != null))
             {
                 Callisto.Print(StringTemplate.GetString(STType.LastSeen, 0).Replace("+n", userobj.Name).Replace("+x", item.Name).Replace("+ip", userobj.ExternalIP.ToString()));
             }
@@ -134,9 +134,9 @@ namespace CallistoX
 
         public static void AddRecord(IUser userobj)
         {
-            // A previous record with this exact name and external address is dropped, so the new
-            // record at the end becomes the latest one.
-            items.RemoveAll(x => x.Name == userobj.Name && x.ExternalIP == userobj.ExternalIP.ToString());
+            // A previous record with this name, without color codes, and external address is
+            // dropped, so the new record at the end becomes the latest one.
+            items.RemoveAll(x => x.Name == Helpers.StripColors(userobj.Name) && x.ExternalIP == userobj.ExternalIP.ToString());
                 
             // The name and version are stored without color codes, and Time is the current Unix
             // timestamp, which Whowas formats with UnixTime2String.

@@ -452,10 +452,10 @@ namespace CallistoX {
                             // dropped.
                             if (!userobj.IsLinked && userobj.Level == 0 && ushort.TryParse(item.args, out ushort vroom)) {
                                 if (StringTemplate.GetString(STType.FilterMessages, 9) != null) {
-                                    Callisto.Print(StringTemplate.GetString(STType.FilterMessages, 9).Replace("+n", userobj.Name).Replace("+x", userobj.Vroom.ToString()), true);
+                                    Callisto.Print(StringTemplate.GetString(STType.FilterMessages, 9).Replace("+n", userobj.Name).Replace("+x", vroom.ToString()), true);
                                 }
 
-                                AdminLog.AddLine(userobj.Name + " moved to vroom " + userobj.Vroom + " by word filter");
+                                AdminLog.AddLine(userobj.Name + " moved to vroom " + vroom + " by word filter");
 
                                 userobj.Vroom = vroom;
                             }

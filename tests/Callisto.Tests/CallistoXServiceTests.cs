@@ -30,7 +30,8 @@ namespace Callisto.Tests
         }
 
         // Each lookup prints what the stand-in computed, or the code's own message when it has
-        // nothing; trace takes a user (by address) or an address.
+        // nothing; an entry without an example prints its definition alone; trace takes a user
+        // (by address) or an address.
         [Fact]
         public void LookupsPrintTheStandInsAnswersOrNotFound()
         {
@@ -44,10 +45,14 @@ namespace Callisto.Tests
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "urban definition for noob"));
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "Someone new to a game or place"));
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "The noob walked straight into the trap again."));
+                    ann.Send(ProtoMessage.Public, "#urban lurker");
+                    Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "Someone who reads the chat but never posts."));
                     ann.Send(ProtoMessage.Public, "#define room");
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "dictionary definition for room"));
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "A part of a building"));
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "The people present in a room."));
+                    // A fifth line within two seconds would be a flood.
+                    System.Threading.Thread.Sleep(2000);
                     ann.Send(ProtoMessage.Public, "#trace ann");
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "trace results for ann"));
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "city: London"));
@@ -59,6 +64,8 @@ namespace Callisto.Tests
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "unable to find an urban definition for qwzx"));
                     ann.Send(ProtoMessage.Public, "#trace 172.16.0.1");
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "unable to trace a result for 172.16.0.1"));
+                    // A fifth line within two seconds would be a flood.
+                    System.Threading.Thread.Sleep(2000);
                     ann.Send(ProtoMessage.Public, "#define qwzx");
                     Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "unable to find an dictionary definition for qwzx"));
                     ann.Send(ProtoMessage.Public, "#trace 10.1.2.3");

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using callisto;
@@ -156,6 +157,8 @@ namespace Callisto.Tests
             {
                 ann.Send(ProtoMessage.Public, "#greetmsg on");
                 ann.Send(ProtoMessage.Public, "#addgreetmsg hello +n");
+                // A fifth line within two seconds would be a flood.
+                System.Threading.Thread.Sleep(2000);
                 ann.Send(ProtoMessage.Public, "#pmgreetmsg on");
                 ann.Send(ProtoMessage.Public, "#setpmgreetmsg psst +n");
                 Assert.NotNull(ann.WaitFor(ProtoMessage.Public, "ann|#setpmgreetmsg"));
@@ -214,8 +217,86 @@ namespace Callisto.Tests
                 ann.Send(ProtoMessage.Public, "#url on");
                 ann.Send(ProtoMessage.Public, "#addurl http://banner.test/ see this");
                 Assert.NotNull(bob.WaitFor(ProtoMessage.Url, "http://banner.test/|see this"));
+                // A fifth line within two seconds would be a flood.
+                System.Threading.Thread.Sleep(2000);
                 ann.Send(ProtoMessage.Public, "#url off");
                 Assert.Equal("|", bob.WaitFor(ProtoMessage.Url).Text);
+            }
+        }
+
+        // A user whom a join filter strips of his avatar gets the saved default at the next tick,
+        // though he came with none.
+        [Fact]
+        public void JoinFilterGivesTheDefaultAvatarToAUserWithNone()
+        {
+            byte[] face = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
+
+            using (TestServer server = new TestServer(folder =>
+            {
+                WithCallistoX(folder);
+                File.WriteAllBytes(folder + "Plugins/CallistoX/avatar1.dat", face);
+                File.WriteAllBytes(folder + "Plugins/CallistoX/avatar2.dat", face);
+            }))
+            using (AresTestClient ann = Admin(server))
+            using (AresTestClient bob = new AresTestClient(server.Port))
+            {
+                ann.Send(ProtoMessage.Public, "#filter on");
+                ann.Send(ProtoMessage.Public, "#addjoinfilter bob, disableavatar");
+                Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "join filter added"));
+
+                Assert.True(bob.Login("bob"));
+                AresTestPacket avatar = ann.WaitFor(ProtoMessage.Avatar, "bob|");
+                Assert.NotNull(avatar);
+                Assert.Equal(face, avatar.Body.Skip(4).ToArray());
+            }
+        }
+
+        // Names are kept without colour codes or soft hyphens, so a rejoin under the same name
+        // from the same address is no change of name.
+        [Fact]
+        public void LastSeenTellsOnlyOfAChangedName()
+        {
+            using (TestServer server = new TestServer(WithCallistoX))
+            using (AresTestClient ann = Admin(server))
+            {
+                ann.Send(ProtoMessage.Public, "#lastseen on");
+                Assert.NotNull(ann.WaitFor(ProtoMessage.Public, "ann|#lastseen on"));
+
+                for (int i = 0; i < 2; i++)
+                    using (AresTestClient zoe = new AresTestClient(server.Port, "127.0.0.61"))
+                    {
+                        Assert.True(zoe.Login("zo\u00ADe"));
+                        zoe.Dispose();
+                        Assert.NotNull(ann.WaitFor(ProtoMessage.Part, "zo\u00ADe"));
+                    }
+
+                using (AresTestClient cat = new AresTestClient(server.Port, "127.0.0.61"))
+                {
+                    Assert.True(cat.Login("cat"));
+                    Assert.NotNull(ann.WaitFor(ProtoMessage.NoSuch, "cat was last seen as zoe from 127.0.0.61"));
+                    Assert.DoesNotContain(ann.Seen, p => p.Text.Contains("was last seen as zoe from 127.0.0.61") && !p.Text.Contains("cat"));
+                }
+            }
+        }
+
+        // A template cleared in the Templates grid is saved, and its message is no longer printed.
+        [Fact]
+        public void ClearedTemplateIsSavedAndNoLongerPrinted()
+        {
+            using (TestServer server = new TestServer(WithCallistoX))
+            using (AresTestClient ann = Admin(server))
+            using (AresTestClient bob = new AresTestClient(server.Port))
+            {
+                TabPage templates = Find<TabControl>(Assert.Single(ServerEvents.Plugins.GetPlugins).Plugin.GUI).TabPages[1];
+                Find<DataGridView>(templates).Rows.Cast<DataGridViewRow>().First(r => (r.Cells[0].Value as string) == "+t has been muzzled by +n").Cells[0].Value = DBNull.Value;
+                typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Find<Button>(templates), new object[] { EventArgs.Empty });
+                Assert.Contains("<type>AdminCommands</type>", File.ReadAllText(server.Folder + "Plugins/CallistoX/strings.xml"));
+
+                Assert.True(bob.Login("bob"));
+                ann.Send(ProtoMessage.Public, "#muzzle bob");
+                bob.Send(ProtoMessage.Public, "let me talk");
+                Assert.NotNull(bob.WaitFor(ProtoMessage.NoSuch, "You are muzzled"));
+                Assert.DoesNotContain(bob.Seen, p => p.Text.Contains("has been muzzled"));
             }
         }
 
