@@ -3,8 +3,8 @@
 Answers the JSON the caller deserializes: total, pages, result_type, has_related_words and a
 list of entries (thumbs_up, defid, definition, thumbs_down, word, current_vote, example,
 permalink), taken from data/urban.txt: one entry a line, "word<TAB>definition<TAB>example".
-An entry whose example is empty is sent with a null example. An unknown word gets an empty list, which
-the caller prints as not found.
+An entry whose example is empty is sent with a null example. An unknown word gets an empty list,
+which the caller prints as not found.
 """
 import json
 import os
