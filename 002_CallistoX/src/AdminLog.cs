@@ -90,7 +90,7 @@ namespace CallistoX
             {
                 // A listed user must also have Level above 0 now; a user who lost that level stays
                 // listed but gets no messages.
-                if ((i.Level > 0) && (items.Find(x => x.Guid == i.Guid && x.IP.Equals(i.ExternalIP)) != null))
+                if ((i.Level > AdminLevel.Normal) && (items.Find(x => x.Guid == i.Guid && x.IP.Equals(i.ExternalIP)) != null))
                 {
                     Callisto.SendPM(i, Callisto.Room.BotName, "LOG: " + text);
                 }

@@ -13,7 +13,7 @@ namespace CallistoX
     class AdminManager
     {
         private static List<AdminItem> items = new List<AdminItem>();
-        private static List<InvalidLoginItem> il = new List<InvalidLoginItem>();
+        private static List<InvalidLoginItem> invalidLogins = new List<InvalidLoginItem>();
 
         public static void EnableAdmin(IUser userobj, bool enable)
         {
@@ -41,9 +41,9 @@ namespace CallistoX
 
         public static void InvalidLoginAttempt(IUser userobj)
         {
-            il.Add(new InvalidLoginItem(userobj));
+            invalidLogins.Add(new InvalidLoginItem(userobj));
 
-            var attempts = il.FindAll(x => x.ip.Equals(userobj.ExternalIP) || x.guid == userobj.Guid);
+            var attempts = invalidLogins.FindAll(x => x.ip.Equals(userobj.ExternalIP) || x.guid == userobj.Guid);
 
             if (attempts.Count > 2)
             {
@@ -77,7 +77,7 @@ namespace CallistoX
 
         public static void ClearInvalidAttempts(IUser userobj)
         {
-            il.RemoveAll(x => x.ip.Equals(userobj.ExternalIP) || x.guid == userobj.Guid);
+            invalidLogins.RemoveAll(x => x.ip.Equals(userobj.ExternalIP) || x.guid == userobj.Guid);
         }
 
         public static void SetAdminLevel(IUser userobj)
@@ -101,7 +101,7 @@ namespace CallistoX
             if (i > 3 || i < 1) return;
             if (userobj.IsLocalHost) return;
 
-            userobj.Level = (AdminLevel)((byte)i);
+            userobj.Level = (AdminLevel)i;
 
             string text = StringTemplate.GetString(STType.AdminLogin, 2);
             if (text != null)
@@ -116,7 +116,7 @@ namespace CallistoX
 
             if (userobj.IsLocalHost) return;
 
-            userobj.Level = 0;
+            userobj.Level = AdminLevel.Normal;
 
             string text = StringTemplate.GetString(STType.AdminLogin, 3);
             if (text != null)
@@ -136,7 +136,7 @@ namespace CallistoX
                 Callisto.Print(text.Replace("+n", adderX).Replace("+t", userobj.Name), true);
 
             AdminLog.AddLine(adder.Name + " has added " + userobj.Name + " to auto login");
-            AdminLevel level = (AdminLevel)((byte)i);
+            AdminLevel level = (AdminLevel)i;
 
             int index = items.FindIndex(x => (x.guid == userobj.Guid &&
                                               x.ip.GetAddressBytes()[0] == userobj.ExternalIP.GetAddressBytes()[0] &&
@@ -184,14 +184,14 @@ namespace CallistoX
             {
                 if (userobj.ExternalIP.Equals(item.ip))
                 {
-                    userobj.Level = 0;
+                    userobj.Level = AdminLevel.Normal;
                     continue;
                 }
                 else if (userobj.Guid == item.guid &&
                          userobj.ExternalIP.GetAddressBytes()[0] == item.ip.GetAddressBytes()[0] &&
                          userobj.ExternalIP.GetAddressBytes()[1] == item.ip.GetAddressBytes()[1])
                 {
-                    userobj.Level = 0;
+                    userobj.Level = AdminLevel.Normal;
                     continue;
                 }
             }
@@ -232,13 +232,13 @@ namespace CallistoX
                         item.guid = Encoding.UTF8.GetString(Convert.FromBase64String(reader.ReadElementContentAsString()));
 
                         reader.ReadToFollowing("level");
-                        item.level = (AdminLevel)((byte)reader.ReadElementContentAsInt());
+                        item.level = (AdminLevel)reader.ReadElementContentAsInt();
 
-                        if ((byte)item.level > 3)
-                            item.level = (AdminLevel)((byte)3);
+                        if (item.level > AdminLevel.Host)
+                            item.level = AdminLevel.Host;
 
-                        if ((byte)item.level < 1)
-                            item.level = (AdminLevel)((byte)1);
+                        if (item.level < AdminLevel.Moderator)
+                            item.level = AdminLevel.Moderator;
 
                         items.Add(item);
                     }

@@ -23,11 +23,11 @@ namespace CallistoX
 		/// Ids of users who asked for rejection reports; each id appears at most once because
 		/// AddBanSend checks first.
 		/// </summary>
-		private static List< int > bs = new List< int >();
+		private static List< int > banSendIds = new List< int >();
 		/// <summary>
 		/// Ids exempted from flood checks; CanFlood reports membership.
 		/// </summary>
-		private static List< int > af = new List< int >();
+		private static List< int > antiFloodIds = new List< int >();
 
 		/// <summary>
 		/// Address of the last rejected join that was reported. It starts as IPAddress.Any, so a
@@ -160,9 +160,9 @@ namespace CallistoX
 				{
 					// Only users with a level above 0 who are also subscribed get the report;
 					// subscribing alone is not enough.
-					if( admin.Level > 0 )
+					if( admin.Level > AdminLevel.Normal )
 					{
-						if( bs.Contains( admin.Id ) )
+						if( banSendIds.Contains( admin.Id ) )
 						{
 							Callisto.SendPM( admin, Callisto.Room.BotName, "REJECT: " + text );
 						}
@@ -176,39 +176,39 @@ namespace CallistoX
 		/// </summary>
 		public static bool AddBanSend( IUser userobj )
 		{
-			if( bs.Contains( userobj.Id ) )
+			if( banSendIds.Contains( userobj.Id ) )
 				return false;
 
-			bs.Add( userobj.Id );
+			banSendIds.Add( userobj.Id );
 
 			return true;
 		}
 
 		public static bool RemoveBanSend( IUser userobj )
 		{
-			if( !bs.Contains( userobj.Id ) )
+			if( !banSendIds.Contains( userobj.Id ) )
 				return false;
 
-			bs.Remove( userobj.Id );
+			banSendIds.Remove( userobj.Id );
 
 			return true;
 		}
 
 		public static void AddAntiFlood( IUser userobj )
 		{
-			if( !af.Contains( userobj.Id ) )
-				af.Add( userobj.Id );
+			if( !antiFloodIds.Contains( userobj.Id ) )
+				antiFloodIds.Add( userobj.Id );
 		}
 
 		public static void RemoveAntiFlood( IUser userobj )
 		{
-			if( af.Contains( userobj.Id ) )
-				af.Remove( userobj.Id );
+			if( antiFloodIds.Contains( userobj.Id ) )
+				antiFloodIds.Remove( userobj.Id );
 		}
 
 		public static bool CanFlood( IUser userobj )
 		{
-			return af.Contains( userobj.Id );
+			return antiFloodIds.Contains( userobj.Id );
 		}
 
 		public static void Update()

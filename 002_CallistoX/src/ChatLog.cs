@@ -54,20 +54,20 @@ namespace CallistoX
         {
             StreamWriter writer;
             // The file name follows the date, so lines written after midnight go to a new file.
-            string filepath = DateString() + ".txt";
+            string fileName = DateString() + ".txt";
 
             // Every exception is swallowed, so a line that cannot be written is lost without
             // notice.
             try
             {
                 // If file doesn't exist, create a new one
-                if (!File.Exists(Callisto.DataPath + "chatlogs/" + filepath))
+                if (!File.Exists(Callisto.DataPath + "chatlogs/" + fileName))
                 {
-                    writer = File.CreateText(Callisto.DataPath + "chatlogs/" + filepath);
+                    writer = File.CreateText(Callisto.DataPath + "chatlogs/" + fileName);
                 }
                 else
                 {
-                    writer = File.AppendText(Callisto.DataPath + "chatlogs/" + filepath);
+                    writer = File.AppendText(Callisto.DataPath + "chatlogs/" + fileName);
                 }
 
                 writer.WriteLine(TimeString() + " " + text);

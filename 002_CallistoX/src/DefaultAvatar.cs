@@ -22,7 +22,7 @@ namespace CallistoX
         {
             if (!rem_av_items.Contains(userobj.Guid))
                 rem_av_items.Add(userobj.Guid);
-            userobj.Avatar = _avatar == null ? null : _avatar;
+            userobj.Avatar = _avatar;
         }
 
         public static void AddRemAvatarFilter(IUser userobj)
@@ -51,13 +51,13 @@ namespace CallistoX
                             userobj.CustomData["default_avatar"] = 0;
                         if (userobj.CustomData["default_avatar"] is int)
                         {
-                            int answer_ticks = (int)userobj.CustomData["default_avatar"];
-                            if (answer_ticks++ > 16)
+                            int ticksWithoutAvatar = (int)userobj.CustomData["default_avatar"];
+                            if (ticksWithoutAvatar++ > 16)
                             {
                                 userobj.Avatar = _avatar;
                                 userobj.CustomData["got_default_avatar"] = true;
                             }
-                            userobj.CustomData["default_avatar"] = answer_ticks;
+                            userobj.CustomData["default_avatar"] = ticksWithoutAvatar;
                         }
                     }
                 }
@@ -114,21 +114,21 @@ namespace CallistoX
                 Graphics graph = Graphics.FromImage(scaled);
                 graph.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 graph.DrawImage(bitmap, new RectangleF(0, 0, 90, 90));
-                MemoryStream ns2 = new MemoryStream();
-                scaled.Save(ns2, ImageFormat.Jpeg);
-                File.WriteAllBytes(Callisto.DataPath + "avatar1.dat", ns2.ToArray());
+                MemoryStream jpegStream = new MemoryStream();
+                scaled.Save(jpegStream, ImageFormat.Jpeg);
+                File.WriteAllBytes(Callisto.DataPath + "avatar1.dat", jpegStream.ToArray());
                 DemoImage = (Bitmap)scaled.Clone();
 
                 Bitmap scaled2 = new Bitmap(48, 48);
                 graph = Graphics.FromImage(scaled2);
                 graph.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 graph.DrawImage(bitmap, new RectangleF(0, 0, 48, 48));
-                ns2 = new MemoryStream();
-                scaled2.Save(ns2, ImageFormat.Jpeg);
-                _avatar = ns2.ToArray(); 
+                jpegStream = new MemoryStream();
+                scaled2.Save(jpegStream, ImageFormat.Jpeg);
+                _avatar = jpegStream.ToArray(); 
                 File.WriteAllBytes(Callisto.DataPath + "avatar2.dat", _avatar);
-                ns2.Flush();
-                ns2.Close();
+                jpegStream.Flush();
+                jpegStream.Close();
 
                 for (IUser userobj = Callisto.FirstUser; userobj != null; userobj = userobj.NextUser)
                 {

@@ -22,7 +22,7 @@ namespace CallistoX
         /// Shared by every method and kept in insertion order; Find returns the first entry that
         /// matches.
         /// </summary>
-        static List<PaintItem> items = new List<PaintItem>();
+        static List<EchoItem> items = new List<EchoItem>();
 
         public static bool IsEchoed(IUser userobj)
         {
@@ -47,7 +47,7 @@ namespace CallistoX
             // An existing match has only its text replaced and keeps its stored guid and IP;
             // otherwise a new entry is added.
             if (items.Find(x => x.guid == target.Guid || x.ip.Equals(target.ExternalIP)) == null)
-                items.Add(new PaintItem(target.Guid, target.ExternalIP, args));
+                items.Add(new EchoItem(target.Guid, target.ExternalIP, args));
             else
                 items.Find(x => x.guid == target.Guid || x.ip.Equals(target.ExternalIP)).text = args;
 
@@ -114,7 +114,7 @@ namespace CallistoX
                     reader.ReadToFollowing("text");
                     string text = Encoding.UTF8.GetString(Convert.FromBase64String(reader.ReadElementContentAsString()));
 
-                    items.Add(new PaintItem(guid,ip,text));
+                    items.Add(new EchoItem(guid,ip,text));
                 }
 
                 reader.Close();
@@ -139,7 +139,7 @@ namespace CallistoX
                 writer.WriteStartDocument();
                 writer.WriteStartElement("echos");
 
-                foreach (PaintItem item in items)
+                foreach (EchoItem item in items)
                 {
                     writer.WriteStartElement("item");
                     writer.WriteElementString("guid", Convert.ToBase64String(Encoding.UTF8.GetBytes(item.guid)));

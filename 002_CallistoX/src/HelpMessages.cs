@@ -160,7 +160,7 @@ namespace CallistoX
             // General commands show when the room setting is on, and otherwise only to users whose
             // level is above zero; with Settings.GeneralOn off, regular users lose these lines
             // while admins keep them.
-            if (Settings.GeneralOn || (int)userobj.Level > 0)
+            if (Settings.GeneralOn || userobj.Level > AdminLevel.Normal)
             {
                 // The custom name commands go to the same audience as the other general commands;
                 // CustomNamesManager.AddName and RemoveName, for their part, ignore a request from
@@ -177,319 +177,318 @@ namespace CallistoX
             // Everything inside this block needs a level above zero; #filterhelp is shown to all
             // such users, while each later line is also checked against the level registered for
             // its own command.
-            if ((int)userobj.Level > 0)
+            if (userobj.Level > AdminLevel.Normal)
             {
                 Callisto.Print(userobj, "\u000314#filterhelp    view filter commands and types");
 
-                // Each admin line follows one pattern: cast both levels to int and show the line
-                // when the caller's value is at least the required value. For example, if GetLevel
-                // returns a level worth 2, callers worth 2 or 3 see the line and a caller worth 1
-                // does not.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.enableavatar))
+                // Each admin line follows one pattern: show the line when the caller's level is at
+                // least the required level. For example, if GetLevel returns a level worth 2,
+                // callers worth 2 or 3 see the line and a caller worth 1 does not.
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.enableavatar))
                 {
                     Callisto.Print(userobj, "\u000314#enableavatar <user_id>    allow user to upload an avatar");
                 }
 
                 // Paired commands such as enableavatar and disableavatar are looked up separately,
                 // so a level setup can show one half of a pair without the other.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.disableavatar))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.disableavatar))
                 {
                     Callisto.Print(userobj, "\u000314#disableavatar <user_id>    stop user from uploading an avatar");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.clearscreen))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.clearscreen))
                 {
                     Callisto.Print(userobj, "\u000314#clearscreen     clear vroom screen");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.cloak))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.cloak))
                 {
                     Callisto.Print(userobj, "\u000314#cloak <on or off>     hide from the userlist");
                 }
 
                 // Muzzle and unmuzzle also have their own Cmd entries; if their levels differ, a
                 // caller may see #muzzle while #unmuzzle stays hidden.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.muzzle))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.muzzle))
                 {
                     Callisto.Print(userobj, "\u000314#muzzle <user_id> [<reason>]     muzzle a user");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.unmuzzle))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.unmuzzle))
                 {
                     Callisto.Print(userobj, "\u000314#unmuzzle <user_id> [<reason>]     unmuzzle a user");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.kill))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.kill))
                 {
                     Callisto.Print(userobj, "\u000314#kill <user_id> [<reason>]     disconnect a user");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.ban))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.ban))
                 {
                     Callisto.Print(userobj, "\u000314#ban <user_id> [<reason>]     ban a user");
                 }
 
                 // #unban accepts either a ban_id or a name in quotes, so the quotes are part of
                 // the printed syntax.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.unban))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.unban))
                 {
                     Callisto.Print(userobj, "\u000314#unban <ban_id or \"name\">     unban a user");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.listbans))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.listbans))
                 {
                     Callisto.Print(userobj, "\u000314#listbans     list all bans");
                 }
 
                 // Range bans have their own add, remove and list commands, each gated by its own
                 // Cmd value, so access to them is set apart from the plain ban commands.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.rangeban))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.rangeban))
                 {
                     Callisto.Print(userobj, "\u000314#rangeban <ip>     ban users from an ip range");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.rangeunban))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.rangeunban))
                 {
                     Callisto.Print(userobj, "\u000314#rangeunban <ban_id or \"ip\">     unban an ip range");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.listrangebans))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.listrangebans))
                 {
                     Callisto.Print(userobj, "\u000314#listrangebans     list all range bans");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.kiddy))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.kiddy))
                 {
                     Callisto.Print(userobj, "\u000314#kiddy <user_id> [<reason>]     force pink text");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.unkiddy))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.unkiddy))
                 {
                     Callisto.Print(userobj, "\u000314#unkiddy <user_id> [<reason>]     unforce pink text");
                 }
 
                 // #paint and #echo take free text after the user id, while their un-commands need
                 // only the id.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.paint))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.paint))
                 {
                     Callisto.Print(userobj, "\u000314#paint <user_id> <text>     add prefix to text");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.unpaint))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.unpaint))
                 {
                     Callisto.Print(userobj, "\u000314#unpaint <user_id>     remove paint");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.echo))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.echo))
                 {
                     Callisto.Print(userobj, "\u000314#echo <user_id> <text>     add echo text");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.unecho))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.unecho))
                 {
                     Callisto.Print(userobj, "\u000314#unecho <user_id>     remove echo text");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.lower))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.lower))
                 {
                     Callisto.Print(userobj, "\u000314#lower <user_id> [<reason>]     force lower case");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.unlower))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.unlower))
                 {
                     Callisto.Print(userobj, "\u000314#unlower <user_id> [<reason>]     unforce lower case");
                 }
 
                 // #redirect takes a hashlink rather than a vroom number; #move further down is the
                 // vroom variant.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.redirect))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.redirect))
                 {
                     Callisto.Print(userobj, "\u000314#redirect <user_id> <hashlink>     send user to a room");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.clone))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.clone))
                 {
                     Callisto.Print(userobj, "\u000314#clone <user_id> <text>     clone a user");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.changename))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.changename))
                 {
                     Callisto.Print(userobj, "\u000314#changename <user_id> <name>    change a user name");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.oldname))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.oldname))
                 {
                     Callisto.Print(userobj, "\u000314#oldname <user_id>     restore a user name");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.urban))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.urban))
                 {
                     Callisto.Print(userobj, "\u000314#urban <query>    get urban definition");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.define))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.define))
                 {
                     Callisto.Print(userobj, "\u000314#define <query>     get dictionary definition");
                 }
 
                 // #customnames appears twice under the same Cmd.customnames check, once as a
                 // listing and once as an on or off switch, so a caller sees both lines or neither.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.customnames))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.customnames))
                 {
                     Callisto.Print(userobj, "\u000314#customnames     list all custom names");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.customnames))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.customnames))
                 {
                     Callisto.Print(userobj, "\u000314#customnames <on or off>     enable/disable custom names");
                 }
 
                 // From here the list holds mostly on or off switches, each still gated by its own
                 // Cmd value rather than by one shared level.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.general))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.general))
                 {
                     Callisto.Print(userobj, "\u000314#general <on or off>     enable/disable general commands");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.caps))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.caps))
                 {
                     Callisto.Print(userobj, "\u000314#caps <on or off>     enable/disable caps monitoring");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.colors))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.colors))
                 {
                     Callisto.Print(userobj, "\u000314#colors <on or off>     enable/disable color text");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.lastseen))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.lastseen))
                 {
                     Callisto.Print(userobj, "\u000314#lastseen <on or off>     enable/disable last seen monitoring");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.sharefiles))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.sharefiles))
                 {
                     Callisto.Print(userobj, "\u000314#sharefiles <on or off>     enable/disable share file monitoring");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.anon))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.anon))
                 {
                     Callisto.Print(userobj, "\u000314#anon <on or off>     enable/disable anon monitoring");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.idle))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.idle))
                 {
                     Callisto.Print(userobj, "\u000314#idle <on or off>     enable/disable idle monitoring");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.adminannounce))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.adminannounce))
                 {
                     Callisto.Print(userobj, "\u000314#adminannounce <on or off>     enable/disable admin only announce filters");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.shout))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.shout))
                 {
                     Callisto.Print(userobj, "\u000314#shout <message>     send a message to all users");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.announce))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.announce))
                 {
                     Callisto.Print(userobj, "\u000314#announce <text>     send an announcement to vroom");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.move))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.move))
                 {
                     Callisto.Print(userobj, "\u000314#move <user_id> <vroom>     send a user to a vroom");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.admins))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.admins))
                 {
                     Callisto.Print(userobj, "\u000314#admins     print admin list");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.adminmsg))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.adminmsg))
                 {
                     Callisto.Print(userobj, "\u000314#adminmsg <message>     send message to admins");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.stats))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.stats))
                 {
                     Callisto.Print(userobj, "\u000314#stats     show session stats");
                 }
 
                 // #whois takes a user id while #whowas takes a name or ip.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.whois))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.whois))
                 {
                     Callisto.Print(userobj, "\u000314#whois <user_id>     show user info");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.whowas))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.whowas))
                 {
                     Callisto.Print(userobj, "\u000314#whowas <name or ip>     check for records");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.trace))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.trace))
                 {
                     Callisto.Print(userobj, "\u000314#trace <user_id or ip>");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.roomsearch))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.roomsearch))
                 {
                     Callisto.Print(userobj, "\u000314#roomsearch <query>     get room information");
                 }
 
                 // The 0 to 90 range appears only in the printed text; nothing in this method
                 // checks a value.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.mtimeout))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.mtimeout))
                 {
                     Callisto.Print(userobj, "\u000314#mtimeout <0 to 90> muzzle timeout minutes");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.clock))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.clock))
                 {
                     Callisto.Print(userobj, "\u000314#clock <on or off>     show clock in topic");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.bansend))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.bansend))
                 {
                     Callisto.Print(userobj, "\u000314#bansend <on or off>     show rejected users");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.logsend))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.logsend))
                 {
                     Callisto.Print(userobj, "\u000314#logsend <on or off>     show admin log");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.stealth))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.stealth))
                 {
                     Callisto.Print(userobj, "\u000314#stealth <on or off>     hide admin commands");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.ipsend))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.ipsend))
                 {
                     Callisto.Print(userobj, "\u000314#ipsend <on or off>     show joining user ip");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.topic))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.topic))
                 {
                     Callisto.Print(userobj, "\u000314#topic <text>     set topic for this vroom");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.url))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.url))
                 {
                     Callisto.Print(userobj, "\u000314#url <on or off>     enable/disable url");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.addurl))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.addurl))
                 {
                     Callisto.Print(userobj, "\u000314#addurl <address> <text>     add new url");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.remurl))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.remurl))
                 {
                     Callisto.Print(userobj, "\u000314#remurl <url_id>     remove a url");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.listurl))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.listurl))
                 {
                     Callisto.Print(userobj, "\u000314#listurl     list the urls");
                 }
@@ -497,76 +496,76 @@ namespace CallistoX
                 // Greet messages have a switch plus add, remove and list commands, and the pm
                 // greeting has its own switch and a single setter, each under a separate Cmd
                 // level.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.greetmsg))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.greetmsg))
                 {
                     Callisto.Print(userobj, "\u000314#greetmsg <on or off>     enable/disable greet messages");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.addgreetmsg))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.addgreetmsg))
                 {
                     Callisto.Print(userobj, "\u000314#addgreetmsg <text>     add greet message");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.remgreetmsg))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.remgreetmsg))
                 {
                     Callisto.Print(userobj, "\u000314#remgreetmsg <greet_id>     remove greet message");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.listgreetmsg))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.listgreetmsg))
                 {
                     Callisto.Print(userobj, "\u000314#listgreetmsg     list the greet messages");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.pmgreetmsg))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.pmgreetmsg))
                 {
                     Callisto.Print(userobj, "\u000314#pmgreetmsg <on or off>     enable/disable pm greet message");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.setpmgreetmsg))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.setpmgreetmsg))
                 {
                     Callisto.Print(userobj, "\u000314#setpmgreetmsg <text>     set the pm message");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.vspy))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.vspy))
                 {
                     Callisto.Print(userobj, "\u000314#vspy <on or off>     enable/disable vspy");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.listlang))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.listlang))
                 {
                     Callisto.Print(userobj, "\u000314#listlang    list language codes");
                 }
 
                 // #translate takes a user id and two lang_id values; #listlang, gated just above,
                 // prints the codes to use.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.translate))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.translate))
                 {
                     Callisto.Print(userobj, "\u000314#translate <user_id> <lang_id> <lang_id>     translate text");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.untranslate))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.untranslate))
                 {
                     Callisto.Print(userobj, "\u000314#untranslate <user_id>     untranslate text");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.banstats))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.banstats))
                 {
                     Callisto.Print(userobj, "\u000314#banstats     list session bans info");
                 }
 
                 // The link commands close the admin tier; #linkhash near the top is shown to
                 // everyone, while #link, #unlink and #linkinfo depend on their levels.
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.link))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.link))
                 {
                     Callisto.Print(userobj, "\u000314#link <hashlink>     link to another chatroom");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.unlink))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.unlink))
                 {
                     Callisto.Print(userobj, "\u000314#unlink     finished link session");
                 }
 
-                if ((int)userobj.Level >= (int)CmdLevelManager.GetLevel(Cmd.linkinfo))
+                if (userobj.Level >= CmdLevelManager.GetLevel(Cmd.linkinfo))
                 {
                     Callisto.Print(userobj, "\u000314#linkinfo     details of linked room");
                 }

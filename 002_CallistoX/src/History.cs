@@ -63,12 +63,12 @@ namespace CallistoX
         /// </summary>
         static string GetTime(uint time)
         {
-            uint num = Helpers.UnixTimestamp() - time;
-            uint num2 = (num < 60) ? 0 : (num / 60);
-            num -= num2 * 60;
-            uint num3 = (num2 < 60) ? 0 : (num2 / 60);
-            num2 = (num2 < 60) ? num2 : (num2 - (num3 * 60));
-            return "[-" + ((num3 < 10) ? ("0" + num3) : num3.ToString()) + ":" + ((num2 < 10) ? ("0" + num2) : num2.ToString()) + ":" + ((num < 10) ? ("0" + num) : num.ToString()) + "] ";
+            uint seconds = Helpers.UnixTimestamp() - time;
+            uint minutes = (seconds < 60) ? 0 : (seconds / 60);
+            seconds -= minutes * 60;
+            uint hours = (minutes < 60) ? 0 : (minutes / 60);
+            minutes = (minutes < 60) ? minutes : (minutes - (hours * 60));
+            return "[-" + ((hours < 10) ? ("0" + hours) : hours.ToString()) + ":" + ((minutes < 10) ? ("0" + minutes) : minutes.ToString()) + ":" + ((seconds < 10) ? ("0" + seconds) : seconds.ToString()) + "] ";
         }
     }
 

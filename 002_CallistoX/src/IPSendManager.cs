@@ -23,7 +23,7 @@ namespace CallistoX
                 {
                     // Being in the list is not enough: a listed user whose level is 0 receives
                     // nothing.
-                    if (usr.Level > 0 && items.Contains(usr.Id))
+                    if (usr.Level > AdminLevel.User && items.Contains(usr.Id))
                     {
                         Callisto.SendPM(usr, Callisto.Room.BotName, "\x03" + "01IPSEND: " + message.Replace("+n", userobj.Name).Replace("+eip", userobj.ExternalIP.ToString()).Replace("+lip", userobj.LocalIP.ToString()).Replace("+p", userobj.Port.ToString()).Replace("+v", userobj.Version));
                     }
@@ -42,7 +42,7 @@ namespace CallistoX
 
             string message = StringTemplate.GetString(STType.IPSend, 0);
 
-            if (message != null && userobj.Level > 0)
+            if (message != null && userobj.Level > AdminLevel.User)
             {
                 for (IUser usr = Callisto.FirstUser; usr != null; usr = usr.NextUser)
                 {

@@ -56,7 +56,7 @@ namespace CallistoX
 
         public static void AddMuzzle(IUser userobj, IUser admin, string args, bool host)
         {
-            string adminX = Settings.StealthOn ? Callisto.Room.BotName : admin.Name;
+            string adminname = Settings.StealthOn ? Callisto.Room.BotName : admin.Name;
 
             if (items.Find(x => (x.guid == userobj.Guid ||
                                  x.ip.Equals(userobj.ExternalIP))) != null)
@@ -71,7 +71,7 @@ namespace CallistoX
             if (!host)
             {
                 if (StringTemplate.GetString(STType.AdminCommands, 14) != null)
-                    Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 14).Replace("+n", adminX).Replace("+t", userobj.Name) + (args.Length > 0 ? " [" + args + "]" : string.Empty), true);
+                    Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 14).Replace("+n", adminname).Replace("+t", userobj.Name) + (args.Length > 0 ? " [" + args + "]" : string.Empty), true);
             }
 
             AdminLog.AddLine(userobj.Name + " muzzled by " + admin.Name);
@@ -99,7 +99,7 @@ namespace CallistoX
 
         public static void RemoveMuzzle(IUser userobj, IUser admin, string args, bool host)
         {
-            string adminX = Settings.StealthOn ? Callisto.Room.BotName : admin.Name;
+            string adminname = Settings.StealthOn ? Callisto.Room.BotName : admin.Name;
 
             if (items.Find(x => (x.guid == userobj.Guid ||
                                  x.ip.Equals(userobj.ExternalIP))) == null)
@@ -111,7 +111,7 @@ namespace CallistoX
             if (!host)
             {
                 if (StringTemplate.GetString(STType.AdminCommands, 15) != null)
-                    Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 15).Replace("+n", adminX).Replace("+t", userobj.Name) + (args.Length > 0 ? " [" + args + "]" : string.Empty), true);
+                    Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 15).Replace("+n", adminname).Replace("+t", userobj.Name) + (args.Length > 0 ? " [" + args + "]" : string.Empty), true);
             }
 
             AdminLog.AddLine(userobj.Name + " unmuzzled by " + admin.Name);

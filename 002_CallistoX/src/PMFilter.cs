@@ -81,19 +81,19 @@ namespace CallistoX
             if (args.Count < 2) return;
             string trigger = args[0];
             string type = args[1];
-            string tempStr = string.Empty;
+            string arguments = string.Empty;
             args.RemoveRange(0, 2);
             if (args.Count > 0)
-                tempStr = string.Join(", ", args.ToArray());
+                arguments = string.Join(", ", args.ToArray());
             if (types.Contains(type))
             {
                 // Entries are keyed on trigger plus type, so re-adding the same pair only replaces
                 // its args, and the same trigger with another type adds a second entry.
                 int i = items.FindIndex(x => x.trigger == trigger && x.type == type);
                 if (i > -1)
-                    items[i].args = tempStr;
+                    items[i].args = arguments;
                 else
-                    items.Add(new FilterItem() { trigger = trigger, type = type, args = tempStr });
+                    items.Add(new FilterItem() { trigger = trigger, type = type, args = arguments });
                 if (StringTemplate.GetString(STType.FilterContent, 4) != null)
                     Callisto.Print(StringTemplate.GetString(STType.FilterContent, 4).Replace("+n", botname).Replace("+t", trigger).Replace("+x", type), true);
                 AdminLog.AddLine("pm filter added by " + admin.Name + " : " + trigger);

@@ -197,14 +197,14 @@ namespace CallistoX {
                 }
 
                 // check against gender filter
-                bool THIS_NOT_TRUE = true;
+                bool genderAllowed = true;
                 if (userobj.Sex == 0 && !Settings.AllowUnknown)
-                    THIS_NOT_TRUE = false;
+                    genderAllowed = false;
                 if (userobj.Sex == 1 && !Settings.AllowMale)
-                    THIS_NOT_TRUE = false;
+                    genderAllowed = false;
                 if (userobj.Sex == 2 && !Settings.AllowFemale)
-                    THIS_NOT_TRUE = false;
-                if (THIS_NOT_TRUE == false) {
+                    genderAllowed = false;
+                if (genderAllowed == false) {
                     // swear temp ban
                     userobj.Ban();
                     // define rejection type
@@ -970,10 +970,10 @@ namespace CallistoX {
                 // check for rem greetmsg removing a line from GreetMsg
                 if (command_text.StartsWith("remgreetmsg ") && userobj.Level >= CmdLevelManager.GetLevel(Cmd.remgreetmsg)) {
                     // declare local variable
-                    int remGreetMsgArgs;
+                    int greetMsgIndex;
                     // check if argument is numeric and therefore converstion successful
-                    if (int.TryParse(command_text.Substring(12), out remGreetMsgArgs))
-                        GreetMsg.RemGreetMsg(userobj, remGreetMsgArgs);
+                    if (int.TryParse(command_text.Substring(12), out greetMsgIndex))
+                        GreetMsg.RemGreetMsg(userobj, greetMsgIndex);
                 }
                 // check for list of messages of the day command
                 if (command_text.StartsWith("listgreetmsg") && userobj.Level >= CmdLevelManager.GetLevel(Cmd.listgreetmsg))

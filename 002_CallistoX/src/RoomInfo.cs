@@ -47,7 +47,7 @@ namespace CallistoX
                 {
                     // Any non-zero admin level is counted, so hosts are included in this number
                     // too.
-                    if ((int)user.Level > 0) count++;
+                    if (user.Level > AdminLevel.User) count++;
                     user = user.NextUser;
                 }
                 return count.ToString();

@@ -180,24 +180,24 @@ namespace CallistoX
                     Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     s.Blocking = false;
 
-                    // i is the index of the next room to probe; lastxchannel is the time of the
+                    // i is the index of the next room to probe; lastActivity is the time of the
                     // latest probe sent or reply accepted.
                     int i = 0, previouscount = 0;
-                    uint lastxchannel = ut;
+                    uint lastActivity = ut;
                     while (true)
                     {
                         uint t = Helpers.UnixTimestamp();
                         if (terminate) { s.Close(); return; }
 
                         // The round ends once 10 seconds pass with no probe sent and no reply
-                        // accepted; for example, lastxchannel 1000 and t 1010 give count 0 and
+                        // accepted; for example, lastActivity 1000 and t 1010 give count 0 and
                         // break. While rooms remain unprobed, each pass resets the timer.
-                        int count = (int)lastxchannel + 10 - (int)t;
+                        int count = (int)lastActivity + 10 - (int)t;
                         if (count != previouscount)
                         {
                             previouscount = count;
                         }
-                        if (lastxchannel + 10 < t || count == 0) break;
+                        if (lastActivity + 10 < t || count == 0) break;
 
                         if (i < channels.Count)
                         {
@@ -206,7 +206,7 @@ namespace CallistoX
                             try { s.SendTo(new byte[] { 0x02 }, new IPEndPoint(channels[i].ip, channels[i].port)); }
                             catch { }
                             i++;
-                            lastxchannel = t;
+                            lastActivity = t;
                         }
 
                         // Two 50 ms sleeps per pass hold probing to about ten rooms per second.
@@ -239,14 +239,14 @@ namespace CallistoX
                                         // throws, and the catch below drops the packet.
                                         if (reader.ReadByte() == 0x03)
                                         {
-                                            RoomSearchObject news = new RoomSearchObject();
-                                            news.ip = ((IPEndPoint)ep).Address;
-                                            news.port = reader.ReadInt16();
-                                            news.usercount = reader.ReadInt16();
-                                            news.name = reader.ReadString();
-                                            news.topic = reader.ReadString();
-                                            news.language = LanguageCodeToString(reader.ReadByte());
-                                            news.server = ExtractServerName(reader.ReadString());
+                                            RoomSearchObject room = new RoomSearchObject();
+                                            room.ip = ((IPEndPoint)ep).Address;
+                                            room.port = reader.ReadInt16();
+                                            room.usercount = reader.ReadInt16();
+                                            room.name = reader.ReadString();
+                                            room.topic = reader.ReadString();
+                                            room.language = LanguageCodeToString(reader.ReadByte());
+                                            room.server = ExtractServerName(reader.ReadString());
                                             reader.ReadByte();
 
                                             // The rest of the reply is 6-byte records of an IPv4
@@ -255,29 +255,29 @@ namespace CallistoX
                                             // probe them.
                                             while (reader.Remaining() >= 6)
                                             {
-                                                var csx = new RoomSearchObject();
-                                                csx.ip = reader.ReadIP();
-                                                csx.port = reader.ReadInt16();
-                                                if (channels.Find(x => x.ip.Equals(csx.ip)) == null)
-                                                    channels.Add(csx);
+                                                var peer = new RoomSearchObject();
+                                                peer.ip = reader.ReadIP();
+                                                peer.port = reader.ReadInt16();
+                                                if (channels.Find(x => x.ip.Equals(peer.ip)) == null)
+                                                    channels.Add(peer);
                                             }
 
                                             // An accepted reply counts as activity and extends the
                                             // round.
-                                            lastxchannel = t;
-                                            news.hashlink = "arlnk://" + Callisto.Hashlink.Encode(new ChannelObject() {
-                                                ExternalIP = news.ip,
-                                                LocalIP = news.ip,
-                                                Name = news.name,
-                                                Port = news.port,
+                                            lastActivity = t;
+                                            room.hashlink = "arlnk://" + Callisto.Hashlink.Encode(new ChannelObject() {
+                                                ExternalIP = room.ip,
+                                                LocalIP = room.ip,
+                                                Name = room.name,
+                                                Port = room.port,
                                                 Topic = string.Empty
                                             });
 
                                             // Rooms reporting 200 or more users are kept only when
                                             // their server is sb0t or Callisto; the peers listed
                                             // in a dropped reply have still been added.
-                                            if (news.usercount < 200 || news.server == "sb0t" || news.server == "Callisto")
-                                                results.Add(news);
+                                            if (room.usercount < 200 || room.server == "sb0t" || room.server == "Callisto")
+                                                results.Add(room);
                                         }
                                     }
                                 }
@@ -380,12 +380,12 @@ namespace CallistoX
         /// Any failure, such as a missing file, bad Base64 or a missing element in any record,
         /// discards the whole file and yields an empty list.
         /// </summary>
-        void LoadXml(out List<RoomSearchObject> loadxml)
+        void LoadXml(out List<RoomSearchObject> channels)
         {
             try
             {
                 XDocument xRoomsearch = XDocument.Load(Callisto.DataPath + "roomsearch.xml");
-                loadxml = (from i in xRoomsearch.Descendants("Record")
+                channels = (from i in xRoomsearch.Descendants("Record")
                            select new RoomSearchObject
                            {
                                name = UTF8Encoding.UTF8.GetString(Convert.FromBase64String(i.Element("name").Value)),
@@ -398,19 +398,19 @@ namespace CallistoX
                                port = UInt16.Parse(i.Element("port").Value)
                            }).ToList();
             }
-            catch { loadxml = new List<RoomSearchObject>(); }
+            catch { channels = new List<RoomSearchObject>(); }
         }
 
         /// <summary>
         /// Seed entries carry only an address and port; they are probed but never shown, because
         /// items is not set from them.
         /// </summary>
-        void LoadDefault(out List<RoomSearchObject> loaddefault)
+        void LoadDefault(out List<RoomSearchObject> channels)
         {
-            loaddefault = new List<RoomSearchObject>();
+            channels = new List<RoomSearchObject>();
 
             foreach (IPEndPoint channel in Callisto.ServerNodes)
-                loaddefault.Add(new RoomSearchObject() { ip = channel.Address, port = (ushort)channel.Port });
+                channels.Add(new RoomSearchObject() { ip = channel.Address, port = (ushort)channel.Port });
         }
     }
 

@@ -99,7 +99,7 @@ namespace CallistoX
 
         public static void SetTopic(IUser userobj, string text)
         {
-            string nX = Settings.StealthOn ? Callisto.Room.BotName : userobj.Name;
+            string name = Settings.StealthOn ? Callisto.Room.BotName : userobj.Name;
 
             if (userobj.Vroom == 0)
             {
@@ -107,7 +107,7 @@ namespace CallistoX
                 ForceClock(Settings.TopicClock);
 
                 if (StringTemplate.GetString(STType.AdminCommands, 20) != null)
-                    Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 20).Replace("+n", nX));
+                    Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 20).Replace("+n", name));
 
                 AdminLog.AddLine(userobj.Name + " updated main topic");
             }
@@ -125,7 +125,7 @@ namespace CallistoX
                 Save();
 
                 if (StringTemplate.GetString(STType.AdminCommands, 21) != null)
-                    Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 21).Replace("+n", nX).Replace("+x", userobj.Vroom.ToString()));
+                    Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 21).Replace("+n", name).Replace("+x", userobj.Vroom.ToString()));
 
                 AdminLog.AddLine(userobj.Name + " updated vroom " + userobj.Vroom + " topic");
             }

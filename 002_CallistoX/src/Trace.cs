@@ -25,7 +25,7 @@ namespace CallistoX
         /// Traces a connected user: the query is the user's external IP and the printed name is the
         /// user's name.
         /// </summary>
-        public void Query(ushort vroom, IUser query)
+        public void Query(ushort vroom, IUser target)
         {
             if (busy)
             {
@@ -36,8 +36,8 @@ namespace CallistoX
             }
 
             this.vroom = vroom;
-            this.query = query.ExternalIP.ToString();
-            this.name = query.Name;
+            this.query = target.ExternalIP.ToString();
+            this.name = target.Name;
 
             busy = true;
             thread = new Thread(Work);
@@ -84,12 +84,12 @@ namespace CallistoX
                 // values passed to SetTime; fewer than five lines throws and reaches the failure
                 // message.
                 string[] split = reader.ReadToEnd().Split(new string[] { "\n" }, StringSplitOptions.None);
-                TraceObject obj = new TraceObject();
+                TraceObject result = new TraceObject();
 
-                obj.country = split[0];
-                obj.region = split[1];
-                obj.city = split[2];
-                obj.SetTime(split[3], split[4]);
+                result.country = split[0];
+                result.region = split[1];
+                result.city = split[2];
+                result.SetTime(split[3], split[4]);
 
                 reader.Close();
                 stream.Flush();
@@ -103,14 +103,14 @@ namespace CallistoX
                 }
                 // Empty fields are skipped, and the time line appears only when SetTime could
                 // parse both coordinates.
-                if (obj.country.Length > 0 && StringTemplate.GetString(STType.Trace, 3) != null)
-                    Callisto.Print(vroom, StringTemplate.GetString(STType.Trace, 3).Replace("+x", obj.country), vroom == 0);
-                if (obj.region.Length > 0 && StringTemplate.GetString(STType.Trace, 4) != null)
-                    Callisto.Print(vroom, StringTemplate.GetString(STType.Trace, 4).Replace("+x", obj.region), vroom == 0);
-                if (obj.city.Length > 0 && StringTemplate.GetString(STType.Trace, 5) != null)
-                    Callisto.Print(vroom, StringTemplate.GetString(STType.Trace, 5).Replace("+x", obj.city), vroom == 0);
-                if (obj.got_time && StringTemplate.GetString(STType.Trace, 6) != null)
-                    Callisto.Print(vroom, StringTemplate.GetString(STType.Trace, 6).Replace("+x", obj.localtime), vroom == 0);
+                if (result.country.Length > 0 && StringTemplate.GetString(STType.Trace, 3) != null)
+                    Callisto.Print(vroom, StringTemplate.GetString(STType.Trace, 3).Replace("+x", result.country), vroom == 0);
+                if (result.region.Length > 0 && StringTemplate.GetString(STType.Trace, 4) != null)
+                    Callisto.Print(vroom, StringTemplate.GetString(STType.Trace, 4).Replace("+x", result.region), vroom == 0);
+                if (result.city.Length > 0 && StringTemplate.GetString(STType.Trace, 5) != null)
+                    Callisto.Print(vroom, StringTemplate.GetString(STType.Trace, 5).Replace("+x", result.city), vroom == 0);
+                if (result.got_time && StringTemplate.GetString(STType.Trace, 6) != null)
+                    Callisto.Print(vroom, StringTemplate.GetString(STType.Trace, 6).Replace("+x", result.localtime), vroom == 0);
                 if (StringTemplate.GetString(STType.Trace, 7) != null)
                 {
                     Callisto.Print(vroom, "", vroom == 0);

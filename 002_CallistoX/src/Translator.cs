@@ -1,7 +1,7 @@
 /*
  * Sends one text at a time to the Google translation service on a background thread and delivers
  * the result to the room user who sent it. The public Translate turns the language values into
- * service codes through GoogleTranslateCodeAttribute, packs everything into TranslatorCredentials,
+ * service codes through GoogleTranslateCodeAttribute, packs everything into TranslationRequest,
  * whose ToString is the request address, and starts the worker. The worker reads the JSON reply,
  * deserializes it into Translation, finds the user again by name and passes the decoded text to
  * that user's SendText. The shared busy flag makes calls that arrive during a request return at
@@ -47,14 +47,14 @@ namespace CallistoX
 			thread = new Thread(new ParameterizedThreadStart(Translate));
 			// Only the user's name is kept, not the object, so the worker looks the user up again
 			// once the reply arrives.
-			TranslatorCredentials credentials = new TranslatorCredentials() { Vroom = userobj.Vroom, Name = userobj.Name, Text = text, From = from.ToGoogleCodeString(), To = to.ToGoogleCodeString() };
-			thread.Start(credentials);
+			TranslationRequest translationRequest = new TranslationRequest() { Vroom = userobj.Vroom, Name = userobj.Name, Text = text, From = from.ToGoogleCodeString(), To = to.ToGoogleCodeString() };
+			thread.Start(translationRequest);
 		}
 
 		/// <summary>
 		/// Translates a string from one language to another
 		/// </summary>
-		/// <param name="args">Credentials object</param>
+		/// <param name="args">TranslationRequest object</param>
 		private static void Translate(Object args)
 		{
 			// The caller sets busy before starting this worker, which clears it at the end whether
@@ -63,9 +63,9 @@ namespace CallistoX
 
 			try
 			{
-				TranslatorCredentials credentials = args as TranslatorCredentials;
+				TranslationRequest translationRequest = args as TranslationRequest;
 
-				WebRequest request = WebRequest.Create(credentials.ToString());
+				WebRequest request = WebRequest.Create(translationRequest.ToString());
 				response = request.GetResponse();
 	
 				Stream stream = response.GetResponseStream();            
@@ -79,7 +79,7 @@ namespace CallistoX
 				response.Close();
 
 				GoogleTranslate.Translation translation = Deserialize<GoogleTranslate.Translation>(json);
-				ICallisto.IUser target = Callisto.FindUser(credentials.Name);
+				ICallisto.IUser target = Callisto.FindUser(translationRequest.Name);
 
 				// If the user is no longer found, the translation is discarded, and an empty
 				// translation is never sent.
@@ -127,8 +127,8 @@ namespace CallistoX
 			// The enum member is found by name through reflection, and the code comes from its
 			// first GoogleTranslateCodeAttribute; a member without one yields null.
 			Type type = value.GetType();
-			FieldInfo fieildInfo = type.GetField(value.ToString());
-			GoogleTranslateCodeAttribute[] attributes = fieildInfo.GetCustomAttributes(typeof(GoogleTranslateCodeAttribute), false) as GoogleTranslateCodeAttribute[];
+			FieldInfo fieldInfo = type.GetField(value.ToString());
+			GoogleTranslateCodeAttribute[] attributes = fieldInfo.GetCustomAttributes(typeof(GoogleTranslateCodeAttribute), false) as GoogleTranslateCodeAttribute[];
 
 			if (attributes.Length > 0)
 			{
@@ -140,9 +140,9 @@ namespace CallistoX
 	}
 
 	/// <summary>
-	/// Represents a translation translator credentials
+	/// The request for one translation; its ToString is the request address
 	/// </summary>
-	internal class TranslatorCredentials
+	internal class TranslationRequest
 	{
 		public int Vroom { get; set; }
 		public string Name { get; set; }

@@ -110,13 +110,13 @@ namespace CallistoX
 
             // With stealth on, the announcement names the bot instead of the moderator, while the
             // admin log line below always names the moderator.
-            string admitted = Settings.StealthOn ? Callisto.Room.BotName : admin.Name;
+            string name = Settings.StealthOn ? Callisto.Room.BotName : admin.Name;
 
             // The announcement is printed only when template 22 exists. In it, +t becomes the
             // target name, +n the announced moderator and +x the target language name.
             if (StringTemplate.GetString(STType.AdminCommands, 22) is string)
             {
-                Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 22).Replace("+t", target.Name).Replace("+n", admitted).Replace("+x", customItem.To.ToString()), true);
+                Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 22).Replace("+t", target.Name).Replace("+n", name).Replace("+x", customItem.To.ToString()), true);
             }
 
             AdminLog.AddLine(target.Name + " translated by " + admin.Name);
@@ -130,14 +130,14 @@ namespace CallistoX
         /// <returns>void</returns>
         public static void RemoveItem(ICallisto.IUser admin, ICallisto.IUser target)
         {
-            string admitted = Settings.StealthOn ? Callisto.Room.BotName : admin.Name;
+            string name = Settings.StealthOn ? Callisto.Room.BotName : admin.Name;
             
             // Nothing is announced or logged when the user had no entry.
             if (items.RemoveAll(delegate(TranslatorUserItem x) { return x.Name == target.Name && x.Guid == target.Guid; }) > 0)
             {
                 if (StringTemplate.GetString(STType.AdminCommands, 23) is string)
                 {
-                    Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 23).Replace("+t", target.Name).Replace("+n", admitted), true);
+                    Callisto.Print(StringTemplate.GetString(STType.AdminCommands, 23).Replace("+t", target.Name).Replace("+n", name), true);
                 }
 
                 AdminLog.AddLine(target.Name + " untranslated by " + admin.Name);

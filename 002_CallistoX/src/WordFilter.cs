@@ -343,12 +343,10 @@ namespace CallistoX {
         /// action is carried out here.
         /// </summary>
         public static bool FilterWhisper(string text) {
-            string _text = text;
-
             foreach(FilterItem item in items) {
                 // Escaping makes the trigger a literal, so this is a case-insensitive substring
                 // test: trigger "cat" also matches "Concatenate".
-                if (Regex.IsMatch(_text, Regex.Escape(item.trigger), RegexOptions.IgnoreCase)) {
+                if (Regex.IsMatch(text, Regex.Escape(item.trigger), RegexOptions.IgnoreCase)) {
                     switch(item.type) {
                         case "muzzle":
                         case "kiddy":
@@ -380,7 +378,7 @@ namespace CallistoX {
                 if (Regex.IsMatch(_text, Regex.Escape(item.trigger), RegexOptions.IgnoreCase)) {
                     switch(item.type) {
                         case "muzzle":
-                            if (!userobj.IsLinked && userobj.Level == 0) {
+                            if (!userobj.IsLinked && userobj.Level == AdminLevel.None) {
                                 MuzzleManager.AddFilterMuzzle(userobj);
                             }
 
@@ -389,7 +387,7 @@ namespace CallistoX {
                             }
                             break;
                         case "kiddy":
-                            if (!userobj.IsLinked && userobj.Level == 0) {
+                            if (!userobj.IsLinked && userobj.Level == AdminLevel.None) {
                                 KiddyManager.AddFilterKiddy(userobj);
                             }
 
@@ -398,7 +396,7 @@ namespace CallistoX {
                             }
                             break;
                         case "kill":
-                            if (!userobj.IsLinked && userobj.Level == 0) {
+                            if (!userobj.IsLinked && userobj.Level == AdminLevel.None) {
                                 if (StringTemplate.GetString(STType.FilterMessages, 7) != null) {
                                     Callisto.Print(StringTemplate.GetString(STType.FilterMessages, 7).Replace("+n", userobj.Name), true);
                                 }
@@ -413,7 +411,7 @@ namespace CallistoX {
                             }
                             break;
                         case "ban":
-                            if (!userobj.IsLinked && userobj.Level == 0) {
+                            if (!userobj.IsLinked && userobj.Level == AdminLevel.None) {
                                 if (StringTemplate.GetString(STType.FilterMessages, 8) != null) {
                                     Callisto.Print(StringTemplate.GetString(STType.FilterMessages, 8).Replace("+n", userobj.Name), true);
                                 }
@@ -450,7 +448,7 @@ namespace CallistoX {
                             // The argument must parse as a room number from 0 to 65535. If it does
                             // not, nobody is moved, but an ordinary user's message is still
                             // dropped.
-                            if (!userobj.IsLinked && userobj.Level == 0 && ushort.TryParse(item.args, out ushort vroom)) {
+                            if (!userobj.IsLinked && userobj.Level == AdminLevel.None && ushort.TryParse(item.args, out ushort vroom)) {
                                 if (StringTemplate.GetString(STType.FilterMessages, 9) != null) {
                                     Callisto.Print(StringTemplate.GetString(STType.FilterMessages, 9).Replace("+n", userobj.Name).Replace("+x", vroom.ToString()), true);
                                 }
@@ -465,7 +463,7 @@ namespace CallistoX {
                             }
                             break;
                         case "redirect":
-                            if (!userobj.IsLinked && userobj.Level == 0) {
+                            if (!userobj.IsLinked && userobj.Level == AdminLevel.None) {
                                 var room = Callisto.Hashlink.Decode(item.args);
                                 // If Callisto.Hashlink.Decode returns null the user is not
                                 // redirected, though an ordinary user's message is still dropped.
@@ -493,7 +491,7 @@ namespace CallistoX {
                             // With AdminAnnounceOn set, only senders above level 0 trigger
                             // announcements; otherwise anyone does. This rule never drops the
                             // message.
-                            if (Settings.AdminAnnounceOn && userobj.Level <= 0) {
+                            if (Settings.AdminAnnounceOn && userobj.Level <= AdminLevel.None) {
                                 break;
                             }
 
@@ -503,17 +501,17 @@ namespace CallistoX {
                             // after one separator character: trigger "!say" with text "!say hi"
                             // gives "hi". Otherwise +r is empty, as it is when the text is just
                             // one character longer than the trigger.
-                            bool CODisabled = _text.ToUpper().StartsWith(item.trigger.ToUpper()) && _text.Length > item.trigger.Length;
-                            string CODisabledText = CODisabled ? _text.Substring(item.trigger.Length + 1) : string.Empty;
+                            bool startsWithTrigger = _text.ToUpper().StartsWith(item.trigger.ToUpper()) && _text.Length > item.trigger.Length;
+                            string remainder = startsWithTrigger ? _text.Substring(item.trigger.Length + 1) : string.Empty;
 
                             // Every line is printed to the sender's room, with +n, +ip and +r
                             // substituted.
                             foreach(var content in lines) {
-                                Callisto.Print(userobj.Vroom, content.Replace("+n", userobj.Name).Replace("+ip", userobj.ExternalIP.ToString()).Replace("+r", CODisabledText), userobj.Vroom == 0);
+                                Callisto.Print(userobj.Vroom, content.Replace("+n", userobj.Name).Replace("+ip", userobj.ExternalIP.ToString()).Replace("+r", remainder), userobj.Vroom == 0);
                             }
                             break;
                         case "clone":
-                            if (!userobj.IsLinked && userobj.Level == 0) {
+                            if (!userobj.IsLinked && userobj.Level == AdminLevel.None) {
                                 // Passes the argument, with +n and +ip filled in, to the user's
                                 // SendEmote or SendText to match the original's form; the original
                                 // is then dropped for ordinary users.
@@ -533,7 +531,7 @@ namespace CallistoX {
                             // Only level-0 senders are rewritten, and every occurrence of the
                             // trigger is replaced in any case. The argument is a regex replacement
                             // string, so $ sequences in it act as substitution tokens.
-                            if (userobj.Level == 0) {
+                            if (userobj.Level == AdminLevel.None) {
                                 _text = Regex.Replace(_text, Regex.Escape(item.trigger), item.args, RegexOptions.IgnoreCase);
                             }
                             break;
