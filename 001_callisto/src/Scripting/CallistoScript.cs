@@ -129,7 +129,7 @@ namespace callisto.Scripting
                             }
                         }
 
-         #region aaa
+         #region Default event stubs
          // Empty stubs for every callback the host may invoke, so a script defines only the ones
          // it needs. Stubs return true, or the text unchanged, to keep the default outcome. The
          // script's own function declarations replace them when LoadScript runs the file.
@@ -166,7 +166,7 @@ namespace callisto.Scripting
             b.AppendLine("function onLinkCommand(userobj, command, target, args) { }");
             b.AppendLine("function onDnsReceived(userobj) { }");
          JS.Evaluate(b.ToString());
-         #endregion aaa
+         #endregion
       }
 
         /// <summary>

@@ -41,48 +41,48 @@ namespace callisto.Scripting
 						{
 							if (item is ScribbleResult)
 							{
-								ScribbleResult script = (ScribbleResult)item;
+								ScribbleResult result = (ScribbleResult)item;
 								try {
 									ScriptManager.PrintCounter = 0;
 									// The second callback argument tells the script whether data
 									// arrived: null Data gives false.
-									if (script.Data == null)
-										script.Callback.Call(script, false);
+									if (result.Data == null)
+										result.Callback.Call(result, false);
 									else
-										script.Callback.Call(script, true);
+										result.Callback.Call(result, true);
 								} catch (JavaScriptException e) {
 									ScriptManager.OnError(
-										script.ScriptName, e.Message, e.LineNumber);
+										result.ScriptName, e.Message, e.LineNumber);
 								} catch { }
 							}
 							else if (item is HttpRequestResult)
 							{
-								HttpRequestResult script = (HttpRequestResult)item;
+								HttpRequestResult result = (HttpRequestResult)item;
 								try {
 									ScriptManager.PrintCounter = 0;
 									// For HTTP results, an empty string counts as a failure, the
 									// same as null.
-									if (String.IsNullOrEmpty(script.Data))
-										script.Callback.Call(script, false);
+									if (String.IsNullOrEmpty(result.Data))
+										result.Callback.Call(result, false);
 									else
-										script.Callback.Call(script, true);
+										result.Callback.Call(result, true);
 								} catch (JavaScriptException e) {
 									ScriptManager.OnError(
-										script.ScriptName, e.Message, e.LineNumber);
+										result.ScriptName, e.Message, e.LineNumber);
 								} catch { }
 							}
 							else if (item is AvatarImage)
 							{
-								AvatarImage script = (AvatarImage)item;
+								AvatarImage result = (AvatarImage)item;
 								try {
 									ScriptManager.PrintCounter = 0;
-									if (script.Data == null)
-										script.Callback.Call(script, false);
+									if (result.Data == null)
+										result.Callback.Call(result, false);
 									else
-										script.Callback.Call(script, true);
+										result.Callback.Call(result, true);
 								} catch (JavaScriptException e) {
 									ScriptManager.OnError(
-										script.ScriptName, e.Message, e.LineNumber);
+										result.ScriptName, e.Message, e.LineNumber);
 								} catch { }
 							}
 						}
@@ -735,7 +735,7 @@ namespace callisto.Scripting
 		/// Both sender and target must be known to the script. The PM text is read after the call,
 		/// so an empty text refuses the PM even when the script returned true.
 		/// </summary>
-		public static bool OnPM(IUser userobj, IUser target, PMObject text)
+		public static bool OnPM(IUser userobj, IUser target, PMObject pm)
 		{
 			if (Settings.js_enabled)
 				foreach (CallistoScript script in ScriptManager.Scripts.ToArray())
@@ -748,8 +748,8 @@ namespace callisto.Scripting
 						try
 						{
 							if (!script.JS.CallGlobalFunction<bool>("onPM", user, user_target,
-								new PM(script.JS.Object.InstancePrototype, text)) ||
-								String.IsNullOrEmpty(text.GetText()))
+								new PM(script.JS.Object.InstancePrototype, pm)) ||
+								String.IsNullOrEmpty(pm.GetText()))
 								return false;
 						}
 						catch (JavaScriptException e)

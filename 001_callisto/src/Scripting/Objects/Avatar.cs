@@ -86,11 +86,11 @@ namespace callisto.Scripting.Objects
             busy = true;
             thrd = new Thread(new ThreadStart(() =>
             {
-                string src = string.Empty;
+                string arg = string.Empty;
                 // The argument is only passed back as Arg; the address always comes from the src
                 // property.
                 if (!(a is Undefined) && a != null)
-                    src = a.ToString();
+                    arg = a.ToString();
                 // The result object is created before the request, so it is queued even on
                 // failure, with Data left null.
                 AvatarImage avat = new AvatarImage(this.Engine.Object.InstancePrototype)
@@ -98,26 +98,26 @@ namespace callisto.Scripting.Objects
                     Callback = Callback,
                     Data = null,
                     ScriptName = Engine.ScriptName,
-                    Arg = src
+                    Arg = arg
                 };
 
                 try
                 {
                     WebRequest request = WebRequest.Create(Source);
                     WebResponse response = request.GetResponse();
-                    List<byte> link = new List<byte>();
+                    List<byte> bytes = new List<byte>();
                     int bytesRead = 0;
                     byte[] buffer = new byte[1024];
                     using (Stream rs = response.GetResponseStream())
                     {
 
                         while ((bytesRead = rs.Read(buffer, 0, 1024)) > 0)
-                            link.AddRange(buffer.Take(bytesRead));
+                            bytes.AddRange(buffer.Take(bytesRead));
                     }
                     response.Close();
                     // The downloaded bytes must decode as an image GDI+ can read; otherwise the
                     // catch leaves Data null.
-                    using (Bitmap temp_avatar = new Bitmap(new MemoryStream(link.ToArray())))
+                    using (Bitmap temp_avatar = new Bitmap(new MemoryStream(bytes.ToArray())))
                     {
                         using (Bitmap new_avatar = new Bitmap(48, 48))
                         {
@@ -131,7 +131,7 @@ namespace callisto.Scripting.Objects
                                 {
                                     new_avatar.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
                                     avat.Data = ms.ToArray();
-                                    link.Clear();
+                                    bytes.Clear();
                                 }
                             }
                         }

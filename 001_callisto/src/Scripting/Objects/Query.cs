@@ -59,7 +59,7 @@ namespace callisto.Scripting.Objects
                         _params.Add(new SQLiteParameter("@var" + c++, double.Parse(a[p].ToString())));
                 }
                 else if (a[p] is bool)
-                    _params.Add(new SQLiteParameter("@var" + c++, (bool)a[p]));
+                    _params.Add(new SQLiteParameter("@var" + c++, a[p]));
                 else if (a[p] == Null.Value || a[p] == Undefined.Value)
                     _params.Add(new SQLiteParameter("@var" + c++, DBNull.Value));
                 else

@@ -42,17 +42,17 @@ namespace callisto.Scripting.Objects
             }
         }
 
-        long m_timer;
+        long m_start_time;
 
         public long StartTime
         {
             get
             {
-                return m_timer;
+                return m_start_time;
             }
             set
             {
-                m_timer = value;
+                m_start_time = value;
             }
         }
 

@@ -192,8 +192,7 @@ namespace callisto.Scripting.Objects
             {
                 // Matching ignores case, so "male" and "MALE" both give 1. Any other text stores
                 // 0, which reads back as "Unknown".
-                var str = value.ToUpper();
-                switch (str)
+                switch (value.ToUpper())
                 {
                     case "MALE":
                         parent.Sex = 1;
@@ -253,10 +252,9 @@ namespace callisto.Scripting.Objects
             get { return (int)parent.Level; }
             set
             {
-                // Only 0-3 are accepted, and other values are ignored. The value goes through a
-                // byte cast before the AdminLevel cast.
+                // Only 0-3 are accepted, and other values are ignored.
                 if (value < 0 || value > 3) return;
-                parent.Level = (AdminLevel)(byte)value;
+                parent.Level = (AdminLevel)value;
             }
         }
 

@@ -32,16 +32,16 @@ namespace callisto.Scripting.Statics
             {
                 try
                 {
-                    ObjectInstance temp = (a as ObjectInstance);
+                    ObjectInstance room = (a as ObjectInstance);
                     // The one "ip" property fills both the external and local address, and the
                     // topic is always empty. A port outside 0-65535 fails ushort.Parse and ends in
                     // null.
                     ChannelObject channel = new ChannelObject()
                     {
-                        ExternalIP = IPAddress.Parse(temp.GetPropertyValue("ip").ToString()),
-                        LocalIP = IPAddress.Parse(temp.GetPropertyValue("ip").ToString()),
-                        Port = ushort.Parse(temp.GetPropertyValue("port").ToString()),
-                        Name = temp.GetPropertyValue("name").ToString(),
+                        ExternalIP = IPAddress.Parse(room.GetPropertyValue("ip").ToString()),
+                        LocalIP = IPAddress.Parse(room.GetPropertyValue("ip").ToString()),
+                        Port = ushort.Parse(room.GetPropertyValue("port").ToString()),
+                        Name = room.GetPropertyValue("name").ToString(),
                         Topic = string.Empty,
                     };
 
@@ -63,7 +63,6 @@ namespace callisto.Scripting.Statics
             // other type, or a hashlink that fails to decode, yields null.
             if (a is string || a is ConcatenatedString)
             {
-                string chash = a.ToString();
                 try
                 {
                     ChannelObject channel = HashlinkHelpers.DecodeHashlink(a.ToString());

@@ -192,11 +192,11 @@ namespace callisto.Scripting.Statics
         /// longer than three characters.
         /// </summary>
         [JSFunction(Name = "include", Flags = JSFunctionFlags.HasEngineParameter)]
-        public static bool Include(ScriptEngine eng, object inc, object fdlr)
+        public static bool Include(ScriptEngine eng, object inc, object fldr)
         {
-            if (inc is Undefined || inc == null || fdlr is Undefined || fdlr == null)
+            if (inc is Undefined || inc == null || fldr is Undefined || fldr == null)
                 return false;
-            string folder = fdlr.ToString();
+            string folder = fldr.ToString();
             string include = inc.ToString();
             string include_src = null;
             if (include.Length > 3 && include.EndsWith(".js") && folder.Length > 3)
@@ -278,7 +278,7 @@ namespace callisto.Scripting.Statics
             if (inc is Undefined || inc == null)
                 return false;
             string include = inc.ToString();
-            string[] f_src = null;
+            string[] files = null;
             if (include.Length > 3)
                 if (bad_chars.Count(x => include.Contains(x)) == 0)
                 {
@@ -286,28 +286,28 @@ namespace callisto.Scripting.Statics
                     {
                         // Lists every .js file in the named subfolder of the caller's folder;
                         // Directory.GetFiles does not promise any particular order.
-                        f_src = Directory.GetFiles(Settings.Path + "Scripts\\" + eng.ScriptName + "\\" + include + "\\", "*.js");
+                        files = Directory.GetFiles(Settings.Path + "Scripts\\" + eng.ScriptName + "\\" + include + "\\", "*.js");
                     }
                     catch
                     {
 
                     }
                 }
-            if (f_src != null)
+            if (files != null)
             {
                 var i_scr = ScriptManager.Scripts.Find(x => x.ScriptName == eng.ScriptName);
                 if (i_scr != null)
                 {
                     // Each file is evaluated on its own, so one failing file does not stop the
                     // rest.
-                    foreach (string file in f_src)
+                    foreach (string file in files)
                     {
                         try
                         {
-                            string i_read = File.ReadAllText(file);
-                            if (i_read != null)
+                            string include_src = File.ReadAllText(file);
+                            if (include_src != null)
                             {
-                                i_scr.JS.Evaluate(i_read);
+                                i_scr.JS.Evaluate(include_src);
                             }
                         }
                         catch
