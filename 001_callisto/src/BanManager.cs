@@ -60,7 +60,7 @@ namespace callisto
         {
             get
             {
-                return items.Find(x => x.banned == true) as IBan;
+                return items.Find(x => x.banned == true);
             }
         }
         /// <summary>
@@ -76,7 +76,7 @@ namespace callisto
             {
                 for (int x = index + 1; x < items.Count; x++)
                     if (items[x].banned == true)
-                        return items[x] as IBan;
+                        return items[x];
             }
             return null;
         }

@@ -63,8 +63,7 @@ namespace callisto
             {
                 // The same server address fills both the local and external fields, and the topic
                 // is left empty in the link.
-                string result = HashlinkHelpers.EncodeHashlink(new ChannelObject() { external_ip = Settings.ServerIP, local_ip = Settings.ServerIP, name = Settings.ServerName, port = (ushort)Settings.ServerPort, topic = String.Empty });
-                return result;
+                return HashlinkHelpers.EncodeHashlink(new ChannelObject() { external_ip = Settings.ServerIP, local_ip = Settings.ServerIP, name = Settings.ServerName, port = (ushort)Settings.ServerPort, topic = String.Empty });
             }
         }
         public ushort Port

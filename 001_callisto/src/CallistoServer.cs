@@ -42,7 +42,7 @@ namespace callisto
         {
             get
             {
-                return muz;
+                return muzzled;
             }
             set
             {
@@ -59,9 +59,7 @@ namespace callisto
             set
             {
                 // A null custom name is sent as an empty string.
-                string v = value ?? String.Empty;
-
-                CallistoServer.Linker.SendPacket(LinkPacketHelpers.ServerCommand(name, "custom_name", v));
+                CallistoServer.Linker.SendPacket(LinkPacketHelpers.ServerCommand(name, "custom_name", value ?? String.Empty));
             }
         }
         public bool FastPing { get { return false; } }
@@ -198,7 +196,7 @@ namespace callisto
         internal bool visible = false;
 
         internal List<string> custom_tags = new List<string>();
-        internal bool muz = false;
+        internal bool muzzled = false;
         internal string custom_name = string.Empty;
     }
 
@@ -294,12 +292,12 @@ namespace callisto
                 return;
             }
             this.wserver = new WebServer(Helpers.UnixTime);
-            uint ts = Helpers.UnixTime;
-            uint bc = Helpers.UnixTime;
+            uint last_typer_reset = Helpers.UnixTime;
+            uint last_second = Helpers.UnixTime;
             // Starting six hours in the past makes the first proxy update run about a second after
             // startup instead of six hours later.
-            uint usrs = Helpers.UnixTime - 21600;
-            uint captchadump = Helpers.UnixTime;
+            uint last_proxy_update = Helpers.UnixTime - 21600;
+            uint last_captcha_save = Helpers.UnixTime;
             callisto.Scripting.TimerList.NextIdent = 0;
             callisto.Scripting.ScriptManager.Autorun();
             ServerEvents.Plugins.OnServerStarted();
@@ -311,33 +309,33 @@ namespace callisto
                 uint now = Helpers.UnixTime;
                 // Typing records are cleared at most every 61 seconds, because the comparison is
                 // strict.
-                if (ts + 60 < now)
+                if (last_typer_reset + 60 < now)
                 {
-                    ts = now;
+                    last_typer_reset = now;
                     Helpers.last_typer.Clear();
                 }
 
                 // Runs once each time the Unix second changes, driving the one-second timer events
                 // and the UDP report.
-                if (bc < now)
+                if (last_second < now)
                 {
-                    bc = now;
+                    last_second = now;
                     ServerEvents.OnTimer();
                     callisto.Scripting.ServerEvents.OneSecondTick();
                     UserPool.UpdateFastPingers(now);
                     OnUdpReport();
                 }
 
-                if (usrs + 21600 < now)
+                if (last_proxy_update + 21600 < now)
                 {
-                    usrs = now;
+                    last_proxy_update = now;
                     Proxies.Update();
                 }
 
                 // Captcha guids are saved to disk about every 30 minutes.
-                if (captchadump + 1800 < now)
+                if (last_captcha_save + 1800 < now)
                 {
-                    captchadump = now;
+                    last_captcha_save = now;
                     Captcha.SaveGuids();
                 }
 
@@ -361,12 +359,12 @@ namespace callisto
 
         private void ListenForNewConnections(uint time)
         {
-            // Firewalled sockets go to UdpListener.IsFirewall and never enter the pool. When the
+            // Firewalled sockets go to UdpListener.IsFirewallTest and never enter the pool. When the
             // pool is full, the socket is dropped.
             while (this.tserver.Pending())
             {
                 System.Net.Sockets.Socket sock = this.tserver.AcceptSocket();
-                if (!this.userver.IsFirewall(sock))
+                if (!this.userver.IsFirewallTest(sock))
                 {
                     int pos = UserPool.NextAvailable;
                     if (pos > -1)
@@ -397,7 +395,7 @@ namespace callisto
                         if (usr.IsHTML5)
                         {
                             int pos = WebPool.NextAvailable;
-                            if (pos > -1 && Settings.allow_silverlight)
+                            if (pos > -1 && Settings.allow_web_clients)
                             {
                                 WebPool.Pool[pos] = new WebUser(usr, pos + 700, time);
                                 usr.socket = null;
@@ -497,7 +495,7 @@ namespace callisto
                 {
                     // Message 250 is exempt from the 4000-byte limit. Any failure tears down the
                     // whole link, not just the packet.
-                    if ((int)p.Msg != 250)
+                    if (p.Msg != ICallisto.ProtoMessage.LinkRelay)
                         if (p.Packet.Length > 4000)
                             throw new Exception();
 

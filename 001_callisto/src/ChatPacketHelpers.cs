@@ -282,15 +282,15 @@ namespace callisto
         /// byte is XORed with the key byte and with the high byte of a word stream seeded by the
         /// key word and the message id. The same call encrypts.
         /// </summary>
-        public static byte[] Decrypt(byte[] data, byte b, ushort w, ProtoMessage msg)
+        public static byte[] Decrypt(byte[] data, byte key_byte, ushort key_word, ProtoMessage msg)
         {
             byte[] result = new byte[data.Length];
-            ushort key = (ushort)(w + (byte)msg);
+            ushort key = (ushort)(key_word + (byte)msg);
 
             for (int i = 0; i < data.Length; i++)
             {
                 key = (ushort)(key * 52845 + 22719);
-                result[i] = (byte)(data[i] ^ b ^ (key >> 8));
+                result[i] = (byte)(data[i] ^ key_byte ^ (key >> 8));
             }
 
             return result;

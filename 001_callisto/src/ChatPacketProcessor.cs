@@ -307,14 +307,14 @@ namespace callisto
         {
             ClientCommandString ccs = Helpers.EvaluateClientCommandString(text);
 
-            if (CallistoServer.Linker.IsLinking && ccs.tUser != null && ccs.tUser.IsLinked)
+            if (CallistoServer.Linker.IsLinking && ccs.target != null && ccs.target.IsLinked)
             {
-                CallistoServer.Linker.SendPacket(LinkPacketHelpers.AdminCommand(userobj.name, ccs.tUser.Name,
+                CallistoServer.Linker.SendPacket(LinkPacketHelpers.AdminCommand(userobj.name, ccs.target.Name,
                     ccs.cmdText.Split(new string[] { " " }, StringSplitOptions.None)[0], ccs.args));
                 return true;
             }
 
-            ServerEvents.OnCommand(userobj, ccs.cmdText, ccs.tUser, ccs.args);
+            ServerEvents.OnCommand(userobj, ccs.cmdText, ccs.target, ccs.args);
             return false;
         }
 

@@ -73,8 +73,8 @@ namespace callisto
             this.topic.Text = Settings.ServerTopic;
             this.bot.Text = Settings.BotName;
             this.language.SelectedIndex = Math.Max(0, Math.Min(Settings.ServerLanguage, this.language.Items.Count - 1));
-            this.web.Checked = Settings.allow_silverlight;
-            this.captcha.Checked = Settings.ban_spambots;
+            this.web.Checked = Settings.allow_web_clients;
+            this.captcha.Checked = Settings.captcha_enabled;
             this.linking.Checked = Settings.RoomLinking;
             this.admin_linking.Checked = Settings.AdminLinking;
             this.custom_names.Checked = Settings.CAN_CUSTOM_NAME;
@@ -132,8 +132,8 @@ namespace callisto
             Settings.ServerTopic = this.topic.Text;
             Settings.BotName = this.bot.Text;
             Settings.ServerLanguage = this.language.SelectedIndex;
-            Settings.allow_silverlight = this.web.Checked;
-            Settings.ban_spambots = this.captcha.Checked;
+            Settings.allow_web_clients = this.web.Checked;
+            Settings.captcha_enabled = this.captcha.Checked;
             Settings.RoomLinking = this.linking.Checked;
             Settings.AdminLinking = this.admin_linking.Checked;
             Settings.CAN_CUSTOM_NAME = this.custom_names.Checked;
@@ -169,7 +169,7 @@ namespace callisto
                 this.BeginInvoke((MethodInvoker)delegate
                 {
                     this.udp.Text = "info sent " + UdpStats.SendInfoHits + ", info acks " + UdpStats.AckInfoHits
-                        + ", ips sent " + UdpStats.SendIpsHitgs + ", ips acks " + UdpStats.IpsAckHits
+                        + ", ips sent " + UdpStats.SendIpsHits + ", ips acks " + UdpStats.IpsAckHits
                         + ", nodes " + UdpListener.Nodes.Length + (UdpListener.Reachable ? ", reachable" : "");
                 });
         }

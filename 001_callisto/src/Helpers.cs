@@ -13,7 +13,7 @@ namespace callisto
     class ClientCommandString
     {
         public string cmdText;
-        public IUser tUser;
+        public IUser target;
         public string args;
     }
 
@@ -128,11 +128,11 @@ namespace callisto
 
                 foreach (IUser u in AllUsers())
                     if (rest == u.Name || rest.StartsWith(u.Name + " "))
-                        if (result.tUser == null || u.Name.Length > result.tUser.Name.Length)
-                            result.tUser = u;
+                        if (result.target == null || u.Name.Length > result.target.Name.Length)
+                            result.target = u;
 
-                if (result.tUser != null && rest.Length > result.tUser.Name.Length)
-                    result.args = rest.Substring(result.tUser.Name.Length + 1);
+                if (result.target != null && rest.Length > result.target.Name.Length)
+                    result.args = rest.Substring(result.target.Name.Length + 1);
             }
 
             return result;

@@ -167,9 +167,9 @@ namespace callisto
         static void ProcessMuzzleUpdate(AresPacketReader packet)
         {
             string name = packet.ReadString();
-            bool muz = packet.ReadByte() == 1;
+            bool muzzled = packet.ReadByte() == 1;
             LinkedUserObject user = CallistoServer.Linker.linked_users.Find(l => l.name == name);
-            if (user != null) user.muz = muz;
+            if (user != null) user.muzzled = muzzled;
         }
 
         static void ProcessJoin(AresPacketReader packet, bool userlist_item)
@@ -189,7 +189,7 @@ namespace callisto
             target.level = (packet.ReadByte() >= 1 ? AdminLevel.MOD : AdminLevel.NORMAL);
             target.version = packet.ReadString();
             target.guid = packet.ReadGuid();
-            target.muz = (packet.ReadByte() == 1);
+            target.muzzled = (packet.ReadByte() == 1);
             target.age = packet.ReadByte();
             target.sex = packet.ReadByte();
             target.country = packet.ReadByte();
@@ -291,14 +291,14 @@ namespace callisto
                 CallistoServer.Linker.SendPacket(LinkPacketHelpers.LinkError(LinkError.NO_ADMIN_LINKING));
                 return;
             }
-            string _admin = packet.ReadString();
-            string _user = packet.ReadString();
-            string _command = packet.ReadString();
-            string _args = packet.ReadString();
-            LinkedUserObject admin = CallistoServer.Linker.linked_users.Find(l => l.name == _admin);
-            IUser target = UserPool.FindUserByName(_user);
-            if (target == null) target = WebPool.FindUserByName(_user);
-            if (admin != null && target != null) ServerEvents.OnLinkCommand(admin, _command, target, _args);
+            string admin_name = packet.ReadString();
+            string target_name = packet.ReadString();
+            string command = packet.ReadString();
+            string args = packet.ReadString();
+            LinkedUserObject admin = CallistoServer.Linker.linked_users.Find(l => l.name == admin_name);
+            IUser target = UserPool.FindUserByName(target_name);
+            if (target == null) target = WebPool.FindUserByName(target_name);
+            if (admin != null && target != null) ServerEvents.OnLinkCommand(admin, command, target, args);
         }
 
         static void ProcessAdminMessage(AresPacketReader packet)

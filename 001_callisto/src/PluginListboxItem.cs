@@ -15,14 +15,14 @@ namespace callisto
         public string plugin_name;
         public bool gui;
 
-        public PluginListboxItem(string d, string a, string v, string p, string n, bool g)
+        public PluginListboxItem(string description, string author, string version, string path, string plugin_name, bool gui)
         {
-            this.description = d;
-            this.author = a;
-            this.version = v;
-            this.path = p;
-            this.plugin_name = n;
-            this.gui = g;
+            this.description = description;
+            this.author = author;
+            this.version = version;
+            this.path = path;
+            this.plugin_name = plugin_name;
+            this.gui = gui;
         }
 
         public override string ToString()

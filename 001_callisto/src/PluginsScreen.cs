@@ -36,26 +36,25 @@ namespace callisto
             this.listBox2.Items.Clear();
             // The folder listing sits outside the try, so a missing Plugins folder throws out of
             // this method.
-            foreach (string str in Directory.GetDirectories(Settings.Path + @"Plugins"))
+            foreach (string folder in Directory.GetDirectories(Settings.Path + @"Plugins"))
             {
                 try
                 {
-                    bool flag;
+                    bool gui;
                     XmlDocument document = new XmlDocument();
-                    document.LoadXml(File.ReadAllText(str + @"\callisto.xml"));
+                    document.LoadXml(File.ReadAllText(folder + @"\callisto.xml"));
                     XmlNode documentElement = document.DocumentElement;
-                    string innerText = documentElement.SelectSingleNode("/plugin/description").InnerText;
+                    string description = documentElement.SelectSingleNode("/plugin/description").InnerText;
                     string author = documentElement.SelectSingleNode("/plugin/author").InnerText;
                     string version = documentElement.SelectSingleNode("/plugin/version").InnerText;
                     // Any gui value other than "true" or "false" (case-insensitive) counts as
                     // false.
-                    if (!bool.TryParse(documentElement.SelectSingleNode("/plugin/gui").InnerText, out flag))
+                    if (!bool.TryParse(documentElement.SelectSingleNode("/plugin/gui").InnerText, out gui))
                     {
-                        flag = false;
+                        gui = false;
                     }
-                    string path = str;
-                    DirectoryInfo info = new DirectoryInfo(str);
-                    PluginListboxItem item = new PluginListboxItem(innerText, author, version, path, info.Name, flag);
+                    DirectoryInfo info = new DirectoryInfo(folder);
+                    PluginListboxItem item = new PluginListboxItem(description, author, version, folder, info.Name, gui);
                     // Names are compared exactly, so with duplicate names only the first folder
                     // listed is kept.
                     if (this.available_list.Find(x => x.plugin_name == item.plugin_name) == null)
@@ -173,7 +172,7 @@ namespace callisto
         private void ShowToolTip(object sender, EventArgs e)
         {
             PluginListboxItem item;
-            string str;
+            string text;
             ListBox box = (ListBox) sender;
             // Uses the item under the pointer, not the selection, and gets -1 when the pointer is
             // not over an item.
@@ -184,11 +183,11 @@ namespace callisto
                 item = this.available_list.Find(x => x.plugin_name == (string) box.Items[i]);
                 if (item != null)
                 {
-                    str = item.plugin_name + "\r\n";
-                    str = str + item.description + "\r\n";
-                    str = str + "by " + item.author + "\r\n";
-                    str = str + item.version;
-                    this.tip.SetToolTip(box, str);
+                    text = item.plugin_name + "\r\n";
+                    text = text + item.description + "\r\n";
+                    text = text + "by " + item.author + "\r\n";
+                    text = text + item.version;
+                    this.tip.SetToolTip(box, text);
                 }
             }
         }

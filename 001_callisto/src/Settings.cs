@@ -33,8 +33,8 @@ namespace callisto
 
         public static bool AdminLinking = false;
         public static bool RoomLinking = true;
-        public static bool allow_silverlight = true;
-        public static bool ban_spambots = false;
+        public static bool allow_web_clients = true;
+        public static bool captcha_enabled = false;
         public static string ib0t_loc = string.Empty;
 
         static string FileName { get { return Path + "settings.xml"; } }
@@ -64,8 +64,8 @@ namespace callisto
             script_level = Read(doc, "script_level", script_level, int.Parse);
             AdminLinking = Read(doc, "admin_linking", AdminLinking, bool.Parse);
             RoomLinking = Read(doc, "room_linking", RoomLinking, bool.Parse);
-            allow_silverlight = Read(doc, "web_clients", allow_silverlight, bool.Parse);
-            ban_spambots = Read(doc, "captcha", ban_spambots, bool.Parse);
+            allow_web_clients = Read(doc, "web_clients", allow_web_clients, bool.Parse);
+            captcha_enabled = Read(doc, "captcha", captcha_enabled, bool.Parse);
             ib0t_loc = Read(doc, "ib0t_loc", ib0t_loc, x => x);
         }
 
@@ -102,8 +102,8 @@ namespace callisto
                     writer.WriteElementString("script_level", script_level.ToString());
                     writer.WriteElementString("admin_linking", AdminLinking.ToString());
                     writer.WriteElementString("room_linking", RoomLinking.ToString());
-                    writer.WriteElementString("web_clients", allow_silverlight.ToString());
-                    writer.WriteElementString("captcha", ban_spambots.ToString());
+                    writer.WriteElementString("web_clients", allow_web_clients.ToString());
+                    writer.WriteElementString("captcha", captcha_enabled.ToString());
                     writer.WriteElementString("ib0t_loc", ib0t_loc);
                     writer.WriteEndElement();
                 }

@@ -165,7 +165,7 @@ namespace callisto
         /// Takes the accepted socket when it comes from the node that was told to proceed with a
         /// firewall test: the connection itself proves the room reachable, so it is closed.
         /// </summary>
-        public bool IsFirewall(Socket sock)
+        public bool IsFirewallTest(Socket sock)
         {
             if (this.firewall_tester == null || !((IPEndPoint)sock.RemoteEndPoint).Address.Equals(this.firewall_tester))
                 return false;
@@ -408,7 +408,7 @@ namespace callisto
             if (d.Msg == UdpMessage.OP_SERVERLIST_SENDINFO)
                 UdpStats.SendInfoHits++;
             else if (d.Msg == UdpMessage.OP_SERVERLIST_ADDIPS)
-                UdpStats.SendIpsHitgs++;
+                UdpStats.SendIpsHits++;
 
             this.SendTo((IPEndPoint)d.Address, d.Msg, new List<byte>(d.Packet));
         }

@@ -39,7 +39,7 @@ namespace callisto
           set { ips_ack_hits = value; }
        }
 
-       public static int SendIpsHitgs
+       public static int SendIpsHits
        {
           get { return sendips_hits; }
           set { sendips_hits = value; }

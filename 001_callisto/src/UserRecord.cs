@@ -31,11 +31,11 @@ namespace callisto
         public static Boolean IsJoinFlooding(UserObject userobj)
         {
             uint time_now = Helpers.UnixTime;
-            IEnumerable<UserRecord> enumerable_collection =
+            IEnumerable<UserRecord> recent_joins =
                     from i in items
                     where i.ExternalIP.Equals(userobj.external_ip) && i.JoinTime + 15 > time_now
                     select i;
-            return enumerable_collection.Count() > 0 && !userobj.local_host;// Bypass if local
+            return recent_joins.Count() > 0 && !userobj.local_host;// Bypass if local
         }
 
         /// <summary>
@@ -44,11 +44,11 @@ namespace callisto
         public static Boolean IsJoinFlooding(WebUser userobj)
         {
             uint time_now = Helpers.UnixTime;
-            IEnumerable<UserRecord> enumerable_collection =
+            IEnumerable<UserRecord> recent_joins =
                     from i in items
                     where i.ExternalIP.Equals(userobj.ExternalIP) && i.JoinTime + 15 > time_now
                     select i;
-            return enumerable_collection.Count() > 0;
+            return recent_joins.Count() > 0;
         }
 
         public static Boolean IsMaxClientsExcess(IUser userobj, Int32 max_limit)

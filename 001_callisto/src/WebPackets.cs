@@ -307,14 +307,14 @@ namespace callisto
                 data += "HTTP/1.1 101 Switching Protocols\r\n";
                 data += "Upgrade: websocket\r\n";
                 data += "Connection: Upgrade\r\n";
-                var guid = e.Key;
+                var accept = e.Key;
                 // The accept value is base64(SHA-1(key + this fixed GUID)), as the WebSocket
                 // handshake requires.
-                guid += "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
-                var bytes = Encoding.Default.GetBytes(guid);
+                accept += "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
+                var bytes = Encoding.Default.GetBytes(accept);
                 bytes = SHA1.Create().ComputeHash(bytes);
-                guid = Convert.ToBase64String(bytes);
-                data += "Sec-WebSocket-Accept: " + guid + "\r\n";
+                accept = Convert.ToBase64String(bytes);
+                data += "Sec-WebSocket-Accept: " + accept + "\r\n";
                 data += "Access-Control-Allow-Origin: " + e.Origin + "\r\n";
                 data += "Access-Control-Allow-Credentials: true\r\n";
                 data += "Access-Control-Allow-Headers: content-type\r\n";

@@ -25,7 +25,7 @@ namespace callisto
         {
             // When this setting is off, web clients are not serviced at all, not just left
             // unlisted.
-            if (!Settings.allow_silverlight) return;
+            if (!Settings.allow_web_clients) return;
             if (time > last_push + 1200)
             {
                 last_push = time;
@@ -84,15 +84,15 @@ namespace callisto
                     // contain colons. A message without a colon drops the connection.
                     while ((message = user.NextMessage) != null && user.Expired == false)
                     {
-                        var p = message.IndexOf(":");
-                        if (p == -1)
+                        var colon = message.IndexOf(":");
+                        if (colon == -1)
                         {
                             user.Disconnect();
                             break;
                         }
 
-                        string cmd = message.Substring(0, p);
-                        string args = message.Substring(p + 1);
+                        string cmd = message.Substring(0, colon);
+                        string args = message.Substring(colon + 1);
                         try
                         {
                             Evaluate(user, cmd, args, time);
@@ -298,7 +298,7 @@ namespace callisto
                     CallistoServer.Linker.SendPacket(WebPackets.AresJoin(userobj, true));
 
                 ServerEvents.OnJoin(userobj);
-                if (Settings.ban_spambots)
+                if (Settings.captcha_enabled)
                 {
                     if (!Captcha.IsTrusted(userobj.raw_guid))
                     {
@@ -320,11 +320,11 @@ namespace callisto
 
         void ProcessText(WebUser userobj, string args, uint time)
         {
-            string p = args;
+            string text = args;
 
             // Flooding only causes a disconnect when an OnFlood handler returns true. Otherwise
             // the message still goes through.
-            if (userobj.IsFlooding(p, time))
+            if (userobj.IsFlooding(text, time))
             {
                 if (ServerEvents.OnFlood(userobj, ProtoMessage.PublicMessageIn))
                 {
@@ -334,7 +334,7 @@ namespace callisto
             }
 
             // More than 200 characters disconnects outright rather than truncating.
-            if (p.Length > 200)
+            if (text.Length > 200)
             {
                 userobj.Disconnect();
                 return;
@@ -379,62 +379,62 @@ namespace callisto
 
             CallistoPluginStats.public_messages++;
             // \x02 characters are removed before the text reaches any handler or broadcast.
-            p = p.Replace("\x02", string.Empty);
-            if (p.StartsWith("#"))
+            text = text.Replace("\x02", string.Empty);
+            if (text.StartsWith("#"))
             {
-                var ccs = Helpers.EvaluateClientCommandString(p);
+                var ccs = Helpers.EvaluateClientCommandString(text);
                 // A command aimed at a linked user is forwarded to the link with only the first
                 // word of the command, and is not handled locally.
-                if (CallistoServer.Linker.IsLinking && ccs.tUser != null)
+                if (CallistoServer.Linker.IsLinking && ccs.target != null)
                 {
-                    if (ccs.tUser.IsLinked)
+                    if (ccs.target.IsLinked)
                     {
-                        CallistoServer.Linker.SendPacket(LinkPacketHelpers.AdminCommand(userobj.name, ccs.tUser.Name,
+                        CallistoServer.Linker.SendPacket(LinkPacketHelpers.AdminCommand(userobj.name, ccs.target.Name,
                             ccs.cmdText.Split(new string[] { " " }, StringSplitOptions.None)[0], ccs.args));
                         return;
                     }
                 }
 
-                ServerEvents.OnCommand(userobj, ccs.cmdText, ccs.tUser, ccs.args);
+                ServerEvents.OnCommand(userobj, ccs.cmdText, ccs.target, ccs.args);
             }
 
             // Handlers may run between these checks, so LoggedIn is checked again before each step
             // that sends text.
             if (userobj.LoggedIn == false) return;
-            ServerEvents.OnTextReceived(userobj, p);
+            ServerEvents.OnTextReceived(userobj, text);
             if (userobj.LoggedIn)
             {
                 // The link receives the raw text before OnTextBefore. The filtered text is only
                 // sent further down, after a local broadcast.
-                if (CallistoServer.Linker.IsLinking && userobj.Vroom == 0) CallistoServer.Linker.SendPacket(LinkPacketHelpers.TextReceived(userobj, p));
+                if (CallistoServer.Linker.IsLinking && userobj.Vroom == 0) CallistoServer.Linker.SendPacket(LinkPacketHelpers.TextReceived(userobj, text));
 
-                p = ServerEvents.OnTextBefore(userobj, p);
-                if (p.Length > 0 && userobj.LoggedIn && userobj.Muzzled == false)
+                text = ServerEvents.OnTextBefore(userobj, text);
+                if (text.Length > 0 && userobj.LoggedIn && userobj.Muzzled == false)
                 {
                     // A custom name is sent as a prefix of the text itself, not as the sender
                     // name.
                     if (userobj.CustomName.Length > 0 && Settings.CAN_CUSTOM_NAME)
                     {
-                        UserPool.BroadcastToUnignored(userobj, ChatPacketHelpers.NoSuch(userobj.CustomName + p));
-                        WebPool.BroadcastCustomNamePublic(userobj, p);
+                        UserPool.BroadcastToUnignored(userobj, ChatPacketHelpers.NoSuch(userobj.CustomName + text));
+                        WebPool.BroadcastCustomNamePublic(userobj, text);
                     }
                     else
                     {
-                        UserPool.BroadcastToUnignored(userobj, ChatPacketHelpers.Public(userobj.name, p));
-                        WebPool.BroadcastPublic(userobj, p);
+                        UserPool.BroadcastToUnignored(userobj, ChatPacketHelpers.Public(userobj.name, text));
+                        WebPool.BroadcastPublic(userobj, text);
                     }
-                    ServerEvents.OnTextAfter(userobj, p);
+                    ServerEvents.OnTextAfter(userobj, text);
 
-                    if (CallistoServer.Linker.IsLinking && userobj.Vroom == 0) CallistoServer.Linker.SendPacket(ChatPacketHelpers.Public(userobj.name, p));
+                    if (CallistoServer.Linker.IsLinking && userobj.Vroom == 0) CallistoServer.Linker.SendPacket(ChatPacketHelpers.Public(userobj.name, text));
                 }
             }
         }
 
         void ProcessEmote(WebUser userobj, string args, uint time)
         {
-            string p = args;
+            string text = args;
 
-            if (userobj.IsFlooding(p, time))
+            if (userobj.IsFlooding(text, time))
             {
                 if (ServerEvents.OnFlood(userobj, ProtoMessage.EmoteMessageIn))
                 {
@@ -443,7 +443,7 @@ namespace callisto
                 }
             }
 
-            if (p.Length > 200)
+            if (text.Length > 200)
             {
                 userobj.Disconnect();
                 return;
@@ -454,29 +454,29 @@ namespace callisto
             if (!userobj.has_captched) return;
 
             CallistoPluginStats.public_messages++;
-            p = p.Replace("\x02", string.Empty);
-            ServerEvents.OnEmoteReceived(userobj, p);
+            text = text.Replace("\x02", string.Empty);
+            ServerEvents.OnEmoteReceived(userobj, text);
             if (userobj.LoggedIn)
             {
-                if (CallistoServer.Linker.IsLinking && userobj.Vroom == 0) CallistoServer.Linker.SendPacket(LinkPacketHelpers.EmoteReceived(userobj, p));
+                if (CallistoServer.Linker.IsLinking && userobj.Vroom == 0) CallistoServer.Linker.SendPacket(LinkPacketHelpers.EmoteReceived(userobj, text));
 
-                p = ServerEvents.OnEmoteBefore(userobj, p);
-                if (p.Length > 0 && userobj.LoggedIn && userobj.Muzzled == false)
+                text = ServerEvents.OnEmoteBefore(userobj, text);
+                if (text.Length > 0 && userobj.LoggedIn && userobj.Muzzled == false)
                 {
-                    UserPool.BroadcastToUnignored(userobj, ChatPacketHelpers.Emote(userobj.name, p));
-                    WebPool.BroadcastEmote(userobj, p);
-                    ServerEvents.OnEmoteAfter(userobj, p);
+                    UserPool.BroadcastToUnignored(userobj, ChatPacketHelpers.Emote(userobj.name, text));
+                    WebPool.BroadcastEmote(userobj, text);
+                    ServerEvents.OnEmoteAfter(userobj, text);
 
-                    if (CallistoServer.Linker.IsLinking && userobj.Vroom == 0) CallistoServer.Linker.SendPacket(ChatPacketHelpers.Emote(userobj.name, p));
+                    if (CallistoServer.Linker.IsLinking && userobj.Vroom == 0) CallistoServer.Linker.SendPacket(ChatPacketHelpers.Emote(userobj.name, text));
                 }
             }
         }
 
         void ProcessCommand(WebUser userobj, string args, uint time)
         {
-            string p = args;
+            string text = args;
 
-            if (userobj.IsFlooding(p, time))
+            if (userobj.IsFlooding(text, time))
             {
                 if (ServerEvents.OnFlood(userobj, ProtoMessage.CommandOut))
                 {
@@ -485,25 +485,25 @@ namespace callisto
                 }
             }
 
-            if (p.Length > 200)
+            if (text.Length > 200)
             {
                 userobj.Disconnect();
                 return;
             }
 
             if (!userobj.has_captched) return;
-            var ccs = Helpers.EvaluateClientCommandString(p);
-            if (CallistoServer.Linker.IsLinking && ccs.tUser != null)
+            var ccs = Helpers.EvaluateClientCommandString(text);
+            if (CallistoServer.Linker.IsLinking && ccs.target != null)
             {
-                if (ccs.tUser.IsLinked)
+                if (ccs.target.IsLinked)
                 {
-                    CallistoServer.Linker.SendPacket(LinkPacketHelpers.AdminCommand(userobj.name, ccs.tUser.Name,
+                    CallistoServer.Linker.SendPacket(LinkPacketHelpers.AdminCommand(userobj.name, ccs.target.Name,
                         ccs.cmdText.Split(new string[] { " " }, StringSplitOptions.None)[0], ccs.args));
                     return;
                 }
             }
 
-            ServerEvents.OnCommand(userobj, ccs.cmdText, ccs.tUser, ccs.args);
+            ServerEvents.OnCommand(userobj, ccs.cmdText, ccs.target, ccs.args);
         }
 
     }

@@ -37,7 +37,7 @@ namespace callisto
             this.Key = string.Empty;
             this.DataHeap = new WebDataHeap();
             this.DataHeap.AddRange(userobj.data_in.ToArray());
-            this.Health = 0;
+            this.FailedReads = 0;
             this.Expired = false;
             this.Key1 = string.Empty;
             this.Key2 = string.Empty;
@@ -64,8 +64,8 @@ namespace callisto
         WebDataHeap data_heap;
         internal WebDataHeap DataHeap { get { return data_heap; } set { data_heap = value; } }
         /*Accessor*/
-        int health;
-        internal int Health { get { return health; } set { health = value; } }
+        int failed_reads;
+        internal int FailedReads { get { return failed_reads; } set { failed_reads = value; } }
         /*Accessor*/
         bool expired;
         internal bool Expired { get { return expired; } set { expired = value; } }
@@ -288,10 +288,10 @@ namespace callisto
 
         public bool Muzzled
         {
-            get { return this.muz; }
+            get { return this.muzzled; }
             set
             {
-                this.muz = value;
+                this.muzzled = value;
 
                 if (CallistoServer.Linker.IsLinking)
                     CallistoServer.Linker.SendPacket(LinkPacketHelpers.SendMuzzleUpdate(this));
@@ -332,18 +332,18 @@ namespace callisto
 
             if (cnt > 0)
             {
-                this.Health = 0;
+                this.FailedReads = 0;
                 data_in = data_in.Take(cnt).ToArray();
                 this.DataHeap.AddRange(data_in);
             }
             else
             {
-                // WouldBlock is not a failure. Other empty reads raise Health, and the
-                // post-increment means the seventh consecutive failure expires the user (Health 6
-                // > 5).
+                // WouldBlock is not a failure. Other empty reads raise FailedReads, and the
+                // post-increment means the seventh consecutive failure expires the user
+                // (FailedReads 6 > 5).
                 if (err == SocketError.WouldBlock)
-                    this.Health = 0;
-                else if (this.Health++ > 5)
+                    this.FailedReads = 0;
+                else if (this.FailedReads++ > 5)
                     this.Expired = true;
             }
         }
@@ -687,7 +687,7 @@ namespace callisto
         {
         }
 
-        public void SendCustomClientData(string x, string y, byte[] z)
+        public void SendCustomClientData(string ident, string sender, byte[] data)
         {
         }
 
@@ -942,7 +942,7 @@ namespace callisto
             this.QueuePacket(WebPackets.NoSuchTo(this, text));
         }
 
-        internal bool muz = false;
+        internal bool muzzled = false;
         public void SendText(string text)
         {
             // With custom names enabled and set, Ares clients get a plain line that starts with

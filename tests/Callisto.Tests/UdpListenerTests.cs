@@ -69,7 +69,7 @@ namespace Callisto.Tests
                     node.Send(new byte[] { (byte)UdpMessage.OP_SERVERLIST_ACKIPS }, 1, new IPEndPoint(IPAddress.Loopback, server.Port));
 
                     Assert.True(TestServer.WaitFor(() => UdpStats.IpsAckHits == 1 && UdpStats.AckInfoHits == 1
-                        && UdpStats.SendInfoHits > 0 && UdpStats.SendIpsHitgs == 1));
+                        && UdpStats.SendInfoHits > 0 && UdpStats.SendIpsHits == 1));
                     Assert.Equal(new[] { me, other }, UdpListener.Nodes);
                 }
 

@@ -97,7 +97,7 @@ namespace Callisto.Tests
         [Fact]
         public void UntrustedWebClientTalksOnlyAfterAnsweringTheCaptcha()
         {
-            Settings.ban_spambots = true;
+            Settings.captcha_enabled = true;
 
             try
             {
@@ -133,7 +133,7 @@ namespace Callisto.Tests
             }
             finally
             {
-                Settings.ban_spambots = false;
+                Settings.captcha_enabled = false;
             }
         }
 
