@@ -359,8 +359,8 @@ namespace callisto
 
         private void ListenForNewConnections(uint time)
         {
-            // Firewalled sockets go to UdpListener.IsFirewallTest and never enter the pool. When the
-            // pool is full, the socket is dropped.
+            // Firewalled sockets go to UdpListener.IsFirewallTest and never enter the pool. When
+            // the pool is full, the socket is dropped.
             while (this.tserver.Pending())
             {
                 System.Net.Sockets.Socket sock = this.tserver.AcceptSocket();
