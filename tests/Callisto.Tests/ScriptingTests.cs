@@ -175,7 +175,8 @@ namespace Callisto.Tests
                 ann.Send(ProtoMessage.Public, "after");
                 Assert.NotNull(ann.WaitFor(ProtoMessage.Public, "ann|after"));
                 int seen = ann.Seen.Count;
-                System.Threading.Thread.Sleep(1200);
+                // A fifth line within two seconds would be a flood.
+                System.Threading.Thread.Sleep(2000);
                 ann.Send(ProtoMessage.Public, "marker");
                 Assert.NotNull(ann.WaitFor(ProtoMessage.Public, "ann|marker"));
 
